@@ -18,7 +18,7 @@ namespace RadRiverRun
     /// Popup shown after a match. It lists each player's score, the winner, the time, world and
     /// mode. It also stores qualifying high scores and leads back to the main menu or the lobby.
     /// </summary>
-    class GameOverScreen : MenuScreen
+    public class GameOverScreen : MenuScreen
     {
         #region Static Fields
 
@@ -522,18 +522,6 @@ namespace RadRiverRun
             {
                 // Go back to the lobby when the session is in the lobby:
                 if (netSession.SessionState == NetworkSessionState.Lobby)
-                {
-                    try
-                    {
-                        LoadingScreen.Load(ScreenManager, false, null,
-                                           new BackgroundScreen(),
-                                           new LobbyScreen(null, netSession, sDevice));
-                    }
-                    catch { }
-                }
-
-                // Go back to the lobby when the session is playing:
-                if (netSession.SessionState == NetworkSessionState.Playing)
                 {
                     try
                     {

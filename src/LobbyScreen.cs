@@ -63,7 +63,7 @@ namespace RadRiverRun
         /// </summary>
         static Color localColor;
         int localColorNum = 0;
-        int worldNum = 1;
+        int worldNum = currentWorld;
         int gameType = 1;
         int currentGameType = 1;
         string worldSelection;
@@ -378,7 +378,7 @@ namespace RadRiverRun
 
                 // Reads mirror the host's write order; a packet with any other layout would fill
                 // these fields with the wrong values.
-                currentWorld = lobbyDataReader.ReadInt32();
+                currentWorld = worldNum = lobbyDataReader.ReadInt32();
                 currentLevel = lobbyDataReader.ReadInt32();
                 currentGameType = lobbyDataReader.ReadInt32();
 

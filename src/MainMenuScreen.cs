@@ -19,7 +19,7 @@ namespace RadRiverRun
     /// <summary>
     /// The main menu screen is the first thing displayed when the game starts up.
     /// </summary>
-    class MainMenuScreen : MenuScreen
+    public class MainMenuScreen : MenuScreen
     {
         /// <summary>
         /// The same name is used both for the storage container and for the file inside it.

@@ -6,7 +6,7 @@ namespace RadRiverRun
     /// <summary>
     /// Event arguments carrying the index of the player who triggered the event.
     /// </summary>
-    class PlayerIndexEventArgs : EventArgs
+    public class PlayerIndexEventArgs : EventArgs
     {
         /// <summary>
         /// Set once in the constructor and exposed read-only, so a handler cannot change which

@@ -12,7 +12,7 @@ using Microsoft.Xna.Framework.GamerServices;
 
 namespace RadRiverRun
 {
-    class ScoreScreen : GameScreen
+    public class ScoreScreen : GameScreen
     {
         #region Fields and Properties
 
