@@ -52,9 +52,10 @@ namespace Microsoft.Xna.Framework.GamerServices
             }
         }
 
-        /// <summary>Leaves the build unpaid.</summary>
+        /// <summary>Says that the Marketplace opened, and leaves the build unpaid.</summary>
         public static void ShowMarketplace(PlayerIndex player)
         {
+            Console.WriteLine("Marketplace (stand-in): nothing can be bought here; the game stays a trial.");
         }
 
         /// <summary>Calls back at once (on this thread) with a connected device.</summary>
