@@ -15,13 +15,15 @@ namespace RadRiverRun
         #region Fields
 
         ContentManager content;
-        Texture2D howToPlayTexture;
+        string pictureName;
+        Texture2D pictureTexture;
+        string[] pageLines;
 
         /// <summary>
         /// The page, one string per line. The keys in brackets are the keyboard's stand-ins for
         /// the pad.
         /// </summary>
-        static readonly string[] lines =
+        static readonly string[] howToPlayLines =
         {
             "How to Play",
             "",
@@ -47,7 +49,18 @@ namespace RadRiverRun
         /// Constructor.
         /// </summary>
         public HowToPlayScreen()
+            : this("MenuStuff\\HowToPlay", howToPlayLines)
         {
+        }
+
+        /// <summary>
+        /// Constructs a page of the given picture and lines; the credits page is one too.
+        /// </summary>
+        protected HowToPlayScreen(string pictureName, string[] pageLines)
+        {
+            this.pictureName = pictureName;
+            this.pageLines = pageLines;
+
             TransitionOnTime = TimeSpan.FromSeconds(0.5);
             TransitionOffTime = TimeSpan.FromSeconds(0.5);
         }
@@ -60,7 +73,7 @@ namespace RadRiverRun
             if (content == null)
                 content = new ContentManager(ScreenManager.Game.Services, "Content");
 
-            howToPlayTexture = content.Load<Texture2D>("MenuStuff\\HowToPlay");
+            pictureTexture = content.Load<Texture2D>(pictureName);
         }
 
         /// <summary>
@@ -107,9 +120,9 @@ namespace RadRiverRun
 
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
-            spriteBatch.Draw(howToPlayTexture, titleSafeArea, new Color(fade, fade, fade));
+            spriteBatch.Draw(pictureTexture, titleSafeArea, new Color(fade, fade, fade));
 
-            foreach (string line in lines)
+            foreach (string line in pageLines)
             {
                 if (line.Length > 0)
                     spriteBatch.DrawString(font, line, position, textColor);
