@@ -249,6 +249,11 @@ namespace RadRiverRun
                 {
                 }
 
+                // The session's end and the host's departure are raised in Update, and their
+                // handlers dispose the session and set it to null.
+                if (networkSession == null)
+                    return;
+
                 // Host and clients take the same path: release the lobby audio and load the
                 // gameplay screen with the shared world, level and game type plus this player's
                 // colour and vehicle.

@@ -3449,6 +3449,11 @@ namespace RadRiverRun
         /// </summary>
         public override void Draw(GameTime gameTime)
         {
+            // The session handlers dispose the session and set it to null; the screen still
+            // transitions off, with no crafts left to draw.
+            if (netwSession == null)
+                return;
+
             float time = (float)gameTime.TotalGameTime.TotalMilliseconds / 100.0f;
 
             // Culling is off because the water quad, billboards and sky dome are seen from both

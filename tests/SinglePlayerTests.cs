@@ -52,6 +52,8 @@ namespace RadRiverRun.Tests
             {
                 GameplayScreen river = StartRiver(game);
                 ClearRiver(river);
+                // An obstacle placed at random may have turned the craft already: start it afresh.
+                game.Press(Keys.Back, 40);
                 WaterCraft craft = Field<WaterCraft>(river, "localWaterCraft");
                 Vector3 start = craft.Position;
 
