@@ -19,7 +19,8 @@ namespace RadRiverRun.Tests
                     Assert.Contains(entry, game.Lines);
             }
         }
-            [Fact]
+
+        [Fact]
         public void UpAndDownWrapAndTheExitBoxAsksFirst()
         {
             using (GameDriver game = new GameDriver())

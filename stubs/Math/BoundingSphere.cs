@@ -17,9 +17,5 @@ namespace Microsoft.Xna.Framework
             return Vector3.Dot(d, d) <= reach * reach;
         }
 
-        public override string ToString()
-        {
-            return "{Center:" + Center + " Radius:" + Radius + "}";
-        }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for XNA Game Studio 3.1's Color (Microsoft.Xna.Framework.Graphics, as in 3.1).
 // Four bytes laid out R, G, B, A. Only the members the game uses: the constructors, R/G/B/A, the named
-// colours the game draws with, ToVector3/ToVector4 and equality, plus the internal NameOf helper the
+// colours the game draws with, ToVector3 and equality, plus the internal NameOf helper the
 // console screen uses. Leaves out PackedValue, Lerp, the other named colours and serialisation.
 using System;
 using System.Runtime.InteropServices;
@@ -85,30 +85,20 @@ namespace Microsoft.Xna.Framework.Graphics
 
         #region Named colours (XNA values)
 
-        public static Color TransparentBlack { get { return new Color(0, 0, 0, 0); } }
         public static Color Black { get { return new Color(0, 0, 0); } }
         public static Color White { get { return new Color(255, 255, 255); } }
         public static Color WhiteSmoke { get { return new Color(245, 245, 245); } }
-        public static Color Gray { get { return new Color(128, 128, 128); } }
-        public static Color DarkGray { get { return new Color(169, 169, 169); } }
         public static Color Red { get { return new Color(255, 0, 0); } }
-        public static Color Orange { get { return new Color(255, 165, 0); } }
         public static Color Yellow { get { return new Color(255, 255, 0); } }
         public static Color Green { get { return new Color(0, 128, 0); } }
         public static Color Lime { get { return new Color(0, 255, 0); } }
         public static Color Blue { get { return new Color(0, 0, 255); } }
-        public static Color CornflowerBlue { get { return new Color(100, 149, 237); } }
 
         #endregion
 
         public Vector3 ToVector3()
         {
             return new Vector3(r / 255f, g / 255f, b / 255f);
-        }
-
-        public Vector4 ToVector4()
-        {
-            return new Vector4(r / 255f, g / 255f, b / 255f, a / 255f);
         }
 
         public static bool operator ==(Color x, Color y)
@@ -136,20 +126,14 @@ namespace Microsoft.Xna.Framework.Graphics
             return r | (g << 8) | (b << 16) | (a << 24);
         }
 
-        public override string ToString()
-        {
-            return "{R:" + r + " G:" + g + " B:" + b + " A:" + a + "}";
-        }
-
         private static readonly string[] names =
         {
-            "Black", "White", "WhiteSmoke", "Gray", "DarkGray", "Red", "Orange", "Yellow", "Green", "Lime",
-            "Blue", "CornflowerBlue",
+            "Black", "White", "WhiteSmoke", "Red", "Yellow", "Green", "Lime", "Blue",
         };
 
         private static readonly Color[] named =
         {
-            Black, White, WhiteSmoke, Gray, DarkGray, Red, Orange, Yellow, Green, Lime, Blue, CornflowerBlue,
+            Black, White, WhiteSmoke, Red, Yellow, Green, Lime, Blue,
         };
 
         /// <summary>The XNA name of the named colour whose RGB matches c (alpha ignored), else null.</summary>

@@ -141,11 +141,6 @@ namespace Microsoft.Xna.Framework
             return ToNumerics().GetHashCode();
         }
 
-        public override string ToString()
-        {
-            return ToNumerics().ToString();
-        }
-
         internal SN.Matrix4x4 ToNumerics()
         {
             return new SN.Matrix4x4(

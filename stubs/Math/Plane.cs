@@ -15,9 +15,5 @@ namespace Microsoft.Xna.Framework
             D = value.W;
         }
 
-        public override string ToString()
-        {
-            return "{Normal:" + Normal + " D:" + D + "}";
-        }
     }
 }

@@ -36,11 +36,6 @@ namespace Microsoft.Xna.Framework
             return From(a.ToNumerics() * b.ToNumerics());
         }
 
-        public override string ToString()
-        {
-            return "{X:" + X + " Y:" + Y + " Z:" + Z + " W:" + W + "}";
-        }
-
         internal SN.Quaternion ToNumerics()
         {
             return new SN.Quaternion(X, Y, Z, W);

@@ -45,10 +45,6 @@ namespace Microsoft.Xna.Framework
             get { return new Point(X + Width / 2, Y + Height / 2); }
         }
 
-        public override string ToString()
-        {
-            return "{X:" + X + " Y:" + Y + " Width:" + Width + " Height:" + Height + "}";
-        }
     }
 
     /// <summary>An integer point.</summary>
@@ -63,9 +59,5 @@ namespace Microsoft.Xna.Framework
             Y = y;
         }
 
-        public override string ToString()
-        {
-            return "{X:" + X + " Y:" + Y + "}";
-        }
     }
 }

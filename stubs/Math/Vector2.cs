@@ -73,9 +73,5 @@ namespace Microsoft.Xna.Framework
             return HashCode.Combine(X, Y);
         }
 
-        public override string ToString()
-        {
-            return "{X:" + X + " Y:" + Y + "}";
-        }
     }
 }

@@ -42,9 +42,5 @@ namespace Microsoft.Xna.Framework
             return new Vector4(v.X * s, v.Y * s, v.Z * s, v.W * s);
         }
 
-        public override string ToString()
-        {
-            return "{X:" + X + " Y:" + Y + " Z:" + Z + " W:" + W + "}";
-        }
     }
 }
