@@ -424,8 +424,9 @@ namespace RadRiverRun
                     // Every player that exists should attempt to save!
                     if (!playerIsSaved && !playerIsSaving && !scoresSaving)
                     {
-                        // Flags are set before the save and cleared only after it succeeds. On an
-                        // exception, playerIsSaving stays true, so the save is not retried.
+                        // Flags are set before the save and cleared after it. On an exception,
+                        // playerIsSaving stays true, so the save is not retried, but it counts as
+                        // done and the shared flag is freed, so the screen goes on.
                         try
                         {
                             playerIsSaving = true;
@@ -454,7 +455,7 @@ namespace RadRiverRun
                             scoresSaving = false;
                             playerIsSaved = true;
                         }
-                        catch { }
+                        catch { scoresSaving = false; playerIsSaved = true; }
                     }
 
                     // The remote player's score is saved locally as well, using the same rules as
@@ -488,7 +489,7 @@ namespace RadRiverRun
                                 scoresSaving = false;
                                 remoteIsSaved = true;
                             }
-                            catch { }
+                            catch { scoresSaving = false; remoteIsSaved = true; }
                         }
                     }                
 
@@ -565,69 +566,74 @@ namespace RadRiverRun
             // The device
             StorageContainer container = sDevice.OpenContainer(HighScoresFilename);
 
-            // Search to see if this score is a high score.
-            int scoreIndex = -1;
-
-            // For type 1 the stored Score holds a time, and the new time must be lower. For other
-            // types, the new score must be higher. Ties never qualify.
-            for (int i = 0; i < data.Count; i++)
+            try
             {
-                if (typePlayed == data.GameType[i])
+                // Search to see if this score is a high score.
+                int scoreIndex = -1;
+
+                // For type 1 the stored Score holds a time, and the new time must be lower. For other
+                // types, the new score must be higher. Ties never qualify.
+                for (int i = 0; i < data.Count; i++)
+                {
+                    if (typePlayed == data.GameType[i])
+                    {
+                        if (typePlayed == 1)
+                        {
+                            if (time >= data.Score[i])
+                                continue;
+                        }
+
+                        if (typePlayed != 1)
+                        {
+                            if (score <= data.Score[i])
+                                continue;
+                        }
+
+                        scoreIndex = i;
+                        break;
+                    }
+                }
+
+                if (scoreIndex > -1)
                 {
                     if (typePlayed == 1)
+                        scoreSet = 5;
+                    if (typePlayed == 2)
+                        scoreSet = 10;
+                    if (typePlayed == 3)
+                        scoreSet = 15;
+
+                    // Shifts from the last slot of the set downward. For example, with scoreSet 10 and
+                    // scoreIndex 7, slot 9 gets slot 8 and slot 8 gets slot 7, so the old slot 9 is
+                    // dropped.
+                    for (int i = scoreSet - 1; i > scoreIndex; i--)
                     {
-                        if (time >= data.Score[i])
-                            continue;
+                        data.PlayerName[i] = data.PlayerName[i - 1];
+                        data.Score[i] = data.Score[i - 1];
+                        data.World[i] = data.World[i - 1];
+                        data.GameType[i] = data.GameType[i - 1];
                     }
 
-                    if (typePlayed != 1)
-                    {
-                        if (score <= data.Score[i])
-                            continue;
-                    }
+                    data.PlayerName[scoreIndex] = player;
 
-                    scoreIndex = i;
-                    break;
+                    if (typePlayed == 1)
+                        data.Score[scoreIndex] = time;
+                    else if (typePlayed == 2 || typePlayed == 3)
+                        data.Score[scoreIndex] = score;
+
+                    data.World[scoreIndex] = world;
+                    data.GameType[scoreIndex] = gameType;
+
+                    // The file is rewritten only when a row changed. The container is disposed in both
+                    // cases.
+                    SaveHighScores(container, data, HighScoresFilename);
                 }
             }
-
-            if (scoreIndex > -1)
+            finally
             {
-                if (typePlayed == 1)
-                    scoreSet = 5;
-                if (typePlayed == 2)
-                    scoreSet = 10;
-                if (typePlayed == 3)
-                    scoreSet = 15;
-
-                // Shifts from the last slot of the set downward. For example, with scoreSet 10 and
-                // scoreIndex 7, slot 9 gets slot 8 and slot 8 gets slot 7, so the old slot 9 is
-                // dropped.
-                for (int i = scoreSet - 1; i > scoreIndex; i--)
-                {
-                    data.PlayerName[i] = data.PlayerName[i - 1];
-                    data.Score[i] = data.Score[i - 1];
-                    data.World[i] = data.World[i - 1];
-                    data.GameType[i] = data.GameType[i - 1];
-                }
-
-                data.PlayerName[scoreIndex] = player;
-
-                if (typePlayed == 1)
-                    data.Score[scoreIndex] = time;
-                else if (typePlayed == 2 || typePlayed == 3)
-                    data.Score[scoreIndex] = score;
-
-                data.World[scoreIndex] = world;
-                data.GameType[scoreIndex] = gameType;
-
-                // The file is rewritten only when a row changed. The container is disposed in both
-                // cases.
-                SaveHighScores(container, data, HighScoresFilename);
+                // Dispose the container, to commit changes.
+                container.Dispose();
             }
-
-            // Dispose the container, to commit changes.
-            container.Dispose();
         }
 
         /// <summary>
@@ -641,27 +647,32 @@ namespace RadRiverRun
             // Open a storage container.
             StorageContainer container = sDevice.OpenContainer(filename);
 
-            // Get the path of the save game.
-            string filePath = Path.Combine(container.Path, filename);
-
-            // Open the file.
-            FileStream stream = File.Open(filePath, FileMode.Open, FileAccess.Read);
-
             try
             {
-                // Read the data from the file.
-                XmlSerializer serializer = new XmlSerializer(typeof(GameOverScreen.HighScoreData));
+                // Get the path of the save game.
+                string filePath = Path.Combine(container.Path, filename);
 
-                data = (GameOverScreen.HighScoreData)serializer.Deserialize(stream);
+                // Open the file.
+                FileStream stream = File.Open(filePath, FileMode.Open, FileAccess.Read);
+
+                try
+                {
+                    // Read the data from the file.
+                    XmlSerializer serializer = new XmlSerializer(typeof(GameOverScreen.HighScoreData));
+
+                    data = (GameOverScreen.HighScoreData)serializer.Deserialize(stream);
+                }
+                finally
+                {
+                    // Close the file.
+                    stream.Close();
+                }
             }
             finally
             {
-                // Close the file.
-                stream.Close();
+                // Dispose the container, to commit changes.
+                container.Dispose();
             }
-
-            // Dispose the container, to commit changes.
-            container.Dispose();
 
             // Clears the shared flag after every load, even while a save is still in progress.
             scoresSaving = false;

@@ -1393,11 +1393,11 @@ namespace RadRiverRun
                     {
                         int c = 0;
                         float average = 0;
-                        if (x - 1 > 0)
+                        if (x - 1 >= 0)
                         {
                             average += heightData[x - 1, y];
                             c += 1;
-                            if (y - 1 > 0)
+                            if (y - 1 >= 0)
                             {
                                 average += heightData[x - 1, y - 1];
                                 c += 1;
@@ -1412,7 +1412,7 @@ namespace RadRiverRun
                         {
                             average += heightData[x + 1, y];
                             c += 1;
-                            if (y - 1 > 0)
+                            if (y - 1 >= 0)
                             {
                                 average += heightData[x + 1, y - 1];
                                 c += 1;
@@ -1423,7 +1423,7 @@ namespace RadRiverRun
                                 c += 1;
                             }
                         }
-                        if (y - 1 > 0)
+                        if (y - 1 >= 0)
                         {
                             average += heightData[x, y - 1];
                             c += 1;
@@ -1634,7 +1634,7 @@ namespace RadRiverRun
                 //Collisions
 
                 //Terrain checks first
-                if (CheckCollisionTerrain(playerBoundingSphere) != CollisionType.none)
+                if (currentGamePlayState != GamePlayState.GameOver && CheckCollisionTerrain(playerBoundingSphere) != CollisionType.none)
                 {
                     if (CheckCollisionTerrain(playerBoundingSphere) == CollisionType.Terrain)
                     {
@@ -1645,7 +1645,7 @@ namespace RadRiverRun
 
                             localWaterCraft.Accel = 0;
                             int rot = RandomBetween(135, 225);
-                            localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(rot, 0, 0);
+                            localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(rot), 0, 0);
                             localWaterCraft.Accel = .15f;
                             soundBank.PlayCue("boing1");
                             player.CurrentScore -= 45;
@@ -1658,7 +1658,7 @@ namespace RadRiverRun
                     }
                 }
 
-                if (currentTime > 1)
+                if (currentTime > 1 && currentGamePlayState != GamePlayState.GameOver)
                 {
                     //Now check collisions on each ball array
                     GreenBallCollisions(playerBoundingSphere);
@@ -2024,7 +2024,7 @@ namespace RadRiverRun
 
                         localWaterCraft.Accel = 0;
                         int rot = RandomBetween(135, 225);
-                        localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(rot, 0, 0);
+                        localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(rot), 0, 0);
                         localWaterCraft.Accel = .15f;
                         soundBank.PlayCue("boing1");
                         player.CurrentScore -= 20;
@@ -2078,8 +2078,8 @@ namespace RadRiverRun
             int counter = 0;
             for (degree = 0; degree < 360; degree += 36)
             {
-                x = xCoord + (float)((radius) * Math.Cos(degree));
-                z = zCoord + (float)((radius) * Math.Sin(degree));
+                x = xCoord + (float)((radius) * Math.Cos(MathHelper.ToRadians(degree)));
+                z = zCoord + (float)((radius) * Math.Sin(MathHelper.ToRadians(degree)));
                 //Store in array.
                 cPointsArray[counter, 0] = x;
                 cPointsArray[counter, 1] = z;
@@ -3068,7 +3068,7 @@ namespace RadRiverRun
             {
                 for (int y = 0; y < treeMap.Height; y++)
                 {
-                    treeDensity[x, y] = treeMapColors[y + x * treeMap.Height].R;
+                    treeDensity[x, y] = treeMapColors[x + y * treeMap.Width].R;
                 }
             }
 
@@ -3213,8 +3213,8 @@ namespace RadRiverRun
 
         public static int RandomNumber(int min, int max)
         {
-            System.Random num = new System.Random();
-            return num.Next(min, max);
+            System.Random num = random;
+            return num.Next(min, max + 1);
         }
         private T FindComponent<T>()
         {
@@ -3327,45 +3327,45 @@ namespace RadRiverRun
                 data.World[4] = 1;
                 data.GameType[4] = 1;
                 data.PlayerName[5] = "Dalrerix";
-                data.Score[0] = 7080;
-                data.World[0] = 1;
-                data.GameType[0] = 2;
+                data.Score[5] = 7080;
+                data.World[5] = 1;
+                data.GameType[5] = 2;
                 data.PlayerName[6] = "Telvetro";
-                data.Score[1] = 5070;
-                data.World[1] = 1;
-                data.GameType[1] = 2;
+                data.Score[6] = 5070;
+                data.World[6] = 1;
+                data.GameType[6] = 2;
                 data.PlayerName[7] = "Zalnezo";
-                data.Score[2] = 3020;
-                data.World[2] = 1;
-                data.GameType[2] = 2;
+                data.Score[7] = 3020;
+                data.World[7] = 1;
+                data.GameType[7] = 2;
                 data.PlayerName[8] = "Rowan";
-                data.Score[3] = 1590;
-                data.World[3] = 1;
-                data.GameType[3] = 2;
+                data.Score[8] = 1590;
+                data.World[8] = 1;
+                data.GameType[8] = 2;
                 data.PlayerName[9] = "Jalrano";
-                data.Score[4] = 1060;
-                data.World[4] = 1;
-                data.GameType[4] = 2;
+                data.Score[9] = 1060;
+                data.World[9] = 1;
+                data.GameType[9] = 2;
                 data.PlayerName[10] = "Dalrerix";
-                data.Score[0] = 240;
-                data.World[0] = 1;
-                data.GameType[0] = 3;
+                data.Score[10] = 240;
+                data.World[10] = 1;
+                data.GameType[10] = 3;
                 data.PlayerName[11] = "Telvetro";
-                data.Score[1] = 300;
-                data.World[1] = 1;
-                data.GameType[1] = 3;
+                data.Score[11] = 300;
+                data.World[11] = 1;
+                data.GameType[11] = 3;
                 data.PlayerName[12] = "Zalnezo";
-                data.Score[2] = 360;
-                data.World[2] = 1;
-                data.GameType[2] = 3;
+                data.Score[12] = 360;
+                data.World[12] = 1;
+                data.GameType[12] = 3;
                 data.PlayerName[13] = "Rowan";
-                data.Score[3] = 420;
-                data.World[3] = 1;
-                data.GameType[3] = 3;
+                data.Score[13] = 420;
+                data.World[13] = 1;
+                data.GameType[13] = 3;
                 data.PlayerName[14] = "Jalrano";
-                data.Score[4] = 480;
-                data.World[4] = 1;
-                data.GameType[4] = 3;
+                data.Score[14] = 480;
+                data.World[14] = 1;
+                data.GameType[14] = 3;
                 SaveHighScores(data, HighScoresFilename);
             }
         }

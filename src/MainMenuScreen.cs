@@ -262,7 +262,7 @@ namespace RadRiverRun
             {
                 // since this is not the trial mode, we have to verify the storage device
                 // if the guide is not visible, lets try again to select a storage device
-                if (!Guide.IsVisible && sDevice == null)
+                if (!Guide.IsVisible && (sDevice == null || !sDevice.IsConnected))
                 {
                     try
                     {
@@ -489,102 +489,106 @@ namespace RadRiverRun
             // Open a storage container.
             StorageContainer container = sDevice.OpenContainer(HighScoresFilename);
 
-            // Get the path
-            string filePath = Path.Combine(container.Path, HighScoresFilename);
-
-            //if the file doesn't exist fill some default data in.
-            // Create default data for the high score container
-            if (!File.Exists(filePath))
+            try
             {
-                // Requires sDevice to be set and connected, which GetSDevice checks before
-                // calling. The fifteen defaults are five per game type: indexes 0 to 4 are type 1
-                // with scores rising from 180 to 290, 5 to 9 are type 2 and 10 to 14 are type 3,
-                // both with falling scores.
-                HighScoreData data = new HighScoreData(15);
-                // default values for 15 players/rivers/vehicles for each game type
-                data.PlayerName[0] = "Marla";
-                data.Score[0] = 180;
-                data.World[0] = 6;
-                data.GameType[0] = 1;
+                // Get the path
+                string filePath = Path.Combine(container.Path, HighScoresFilename);
 
-                data.PlayerName[1] = "Dobbs";
-                data.Score[1] = 200;
-                data.World[1] = 1;
-                data.GameType[1] = 1;
+                //if the file doesn't exist fill some default data in.
+                // Create default data for the high score container
+                if (!File.Exists(filePath))
+                {
+                    // Requires sDevice to be set and connected, which GetSDevice checks before
+                    // calling. The fifteen defaults are five per game type: indexes 0 to 4 are type 1
+                    // with scores rising from 180 to 290, 5 to 9 are type 2 and 10 to 14 are type 3,
+                    // both with falling scores.
+                    HighScoreData data = new HighScoreData(15);
+                    // default values for 15 players/rivers/vehicles for each game type
+                    data.PlayerName[0] = "Marla";
+                    data.Score[0] = 180;
+                    data.World[0] = 6;
+                    data.GameType[0] = 1;
 
-                data.PlayerName[2] = "Tessa";
-                data.Score[2] = 230;
-                data.World[2] = 3;
-                data.GameType[2] = 1;
+                    data.PlayerName[1] = "Dobbs";
+                    data.Score[1] = 200;
+                    data.World[1] = 1;
+                    data.GameType[1] = 1;
 
-                data.PlayerName[3] = "Orin";
-                data.Score[3] = 260;
-                data.World[3] = 2;
-                data.GameType[3] = 1;
+                    data.PlayerName[2] = "Tessa";
+                    data.Score[2] = 230;
+                    data.World[2] = 3;
+                    data.GameType[2] = 1;
 
-                data.PlayerName[4] = "Pell";
-                data.Score[4] = 290;
-                data.World[4] = 5;
-                data.GameType[4] = 1;
+                    data.PlayerName[3] = "Orin";
+                    data.Score[3] = 260;
+                    data.World[3] = 2;
+                    data.GameType[3] = 1;
 
-                data.PlayerName[5] = "Nadia";
-                data.Score[5] = 7080;
-                data.World[5] = 4;
-                data.GameType[5] = 2;
+                    data.PlayerName[4] = "Pell";
+                    data.Score[4] = 290;
+                    data.World[4] = 5;
+                    data.GameType[4] = 1;
 
-                data.PlayerName[6] = "Quinn";
-                data.Score[6] = 5070;
-                data.World[6] = 3;
-                data.GameType[6] = 2;
+                    data.PlayerName[5] = "Nadia";
+                    data.Score[5] = 7080;
+                    data.World[5] = 4;
+                    data.GameType[5] = 2;
 
-                data.PlayerName[7] = "Ruby";
-                data.Score[7] = 3020;
-                data.World[7] = 1;
-                data.GameType[7] = 2;
+                    data.PlayerName[6] = "Quinn";
+                    data.Score[6] = 5070;
+                    data.World[6] = 3;
+                    data.GameType[6] = 2;
 
-                data.PlayerName[8] = "Sable";
-                data.Score[8] = 1590;
-                data.World[8] = 3;
-                data.GameType[8] = 2;
+                    data.PlayerName[7] = "Ruby";
+                    data.Score[7] = 3020;
+                    data.World[7] = 1;
+                    data.GameType[7] = 2;
 
-                data.PlayerName[9] = "Tomas";
-                data.Score[9] = 1060;
-                data.World[9] = 2;
-                data.GameType[9] = 2;
+                    data.PlayerName[8] = "Sable";
+                    data.Score[8] = 1590;
+                    data.World[8] = 3;
+                    data.GameType[8] = 2;
 
-                data.PlayerName[10] = "Uma";
-                data.Score[10] = 4025;
-                data.World[10] = 5;
-                data.GameType[10] = 3;
+                    data.PlayerName[9] = "Tomas";
+                    data.Score[9] = 1060;
+                    data.World[9] = 2;
+                    data.GameType[9] = 2;
 
-                data.PlayerName[11] = "Vance";
-                data.Score[11] = 3500;
-                data.World[11] = 3;
-                data.GameType[11] = 3;
+                    data.PlayerName[10] = "Uma";
+                    data.Score[10] = 4025;
+                    data.World[10] = 5;
+                    data.GameType[10] = 3;
 
-                data.PlayerName[12] = "Wren";
-                data.Score[12] = 3070;
-                data.World[12] = 4;
-                data.GameType[12] = 3;
+                    data.PlayerName[11] = "Vance";
+                    data.Score[11] = 3500;
+                    data.World[11] = 3;
+                    data.GameType[11] = 3;
 
-                data.PlayerName[13] = "Yara";
-                data.Score[13] = 2509;
-                data.World[13] = 5;
-                data.GameType[13] = 3;
+                    data.PlayerName[12] = "Wren";
+                    data.Score[12] = 3070;
+                    data.World[12] = 4;
+                    data.GameType[12] = 3;
 
-                data.PlayerName[14] = "Zeke";
-                data.Score[14] = 2060;
-                data.World[14] = 1;
-                data.GameType[14] = 3;
+                    data.PlayerName[13] = "Yara";
+                    data.Score[13] = 2509;
+                    data.World[13] = 5;
+                    data.GameType[13] = 3;
 
-                // Save the file
-                SaveHighScores(container, data, HighScoresFilename);
+                    data.PlayerName[14] = "Zeke";
+                    data.Score[14] = 2060;
+                    data.World[14] = 1;
+                    data.GameType[14] = 3;
 
+                    // Save the file
+                    SaveHighScores(container, data, HighScoresFilename);
+                }
             }
-
-            // close the container.  This will save the container
-            // and store the data.
-            container.Dispose();
+            finally
+            {
+                // close the container.  This will save the container
+                // and store the data.
+                container.Dispose();
+            }
 
         }
 

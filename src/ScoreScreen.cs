@@ -540,20 +540,23 @@ namespace RadRiverRun
             // Loading waits while the Guide is shown, because the storage selector cannot open
             // over it. The two flags stop a second load from starting while one is in progress or
             // done.
-            if (Guide.IsVisible == false && sDevice != null && hsLoaded == false && hsLoading == false)
+            if (Guide.IsVisible == false && hsLoaded == false && hsLoading == false)
             {
-                // If the device is connected, the scores are read now. Otherwise the selector is
+                // If a device is connected, the scores are read now, after writing the defaults if
+                // no file exists yet. Otherwise (no device, or a removed one) the selector is
                 // opened, and its callback writes the defaults if needed. A later Update then
                 // loads them once the device reports connected.
-                if (sDevice.IsConnected)
+                if (sDevice != null && sDevice.IsConnected)
                     try
                     {
                         // hsLoading is set before the load, so the spinner is drawn and this block
-                        // is not re-entered on the next frame even if the load throws.
+                        // is not re-entered while the load runs; a load that throws clears it, so
+                        // the next frame tries again.
                         hsLoading = true;
+                        InitializeHighScores();
                         LoadHighs();
                     }
-                    catch { }
+                    catch { hsLoading = false; }
                 else
                     try
                     {
@@ -597,85 +600,90 @@ namespace RadRiverRun
             // only writes into it and never disposes it, so the container must stay open until
             // SaveHighScores returns.
             StorageContainer container = sDevice.OpenContainer(HighScoresFilename);
-
-            string filePath = Path.Combine(container.Path, HighScoresFilename);
-            // Defaults are written only when no file exists. An existing file is never overwritten
-            // here, so saved results survive later device selections.
-            if (!File.Exists(filePath))
+            try
             {
-                // The table has a fixed layout: slots 0-4 hold Score Attack, 5-9 hold Time Attack
-                // and 10-14 hold Tag. LoadHighs reads each slot by index and ignores GameType, so
-                // reordering these blocks moves entries onto the wrong board.
-                HighScoreData data = new HighScoreData(15);
-                data.PlayerName[0] = "Rowan";
-                // Score Attack values are seconds, and Draw shows them as minutes and seconds. For
-                // example, 180 is shown as "3m 0s" and 290 as "4m 50s".
-                data.Score[0] = 180;
-                // World is 1 to 6. Draw maps each number to a level name, so any other value gets
-                // no name of its own.
-                data.World[0] = 6;
-                data.GameType[0] = 1;
-                data.PlayerName[1] = "Milo";
-                data.Score[1] = 200;
-                data.World[1] = 1;
-                data.GameType[1] = 1;
-                data.PlayerName[2] = "Iris";
-                data.Score[2] = 230;
-                data.World[2] = 3; 
-                data.GameType[2] = 1;
-                data.PlayerName[3] = "Otto";
-                data.Score[3] = 260;
-                data.World[3] = 2;
-                data.GameType[3] = 1;
-                data.PlayerName[4] = "Tess";
-                data.Score[4] = 290;
-                data.World[4] = 5;
-                data.GameType[4] = 1;
+                string filePath = Path.Combine(container.Path, HighScoresFilename);
+                // Defaults are written only when no file exists. An existing file is never overwritten
+                // here, so saved results survive later device selections.
+                if (!File.Exists(filePath))
+                {
+                    // The table has a fixed layout: slots 0-4 hold Score Attack, 5-9 hold Time Attack
+                    // and 10-14 hold Tag. LoadHighs reads each slot by index and ignores GameType, so
+                    // reordering these blocks moves entries onto the wrong board.
+                    HighScoreData data = new HighScoreData(15);
+                    data.PlayerName[0] = "Rowan";
+                    // Score Attack values are seconds, and Draw shows them as minutes and seconds. For
+                    // example, 180 is shown as "3m 0s" and 290 as "4m 50s".
+                    data.Score[0] = 180;
+                    // World is 1 to 6. Draw maps each number to a level name, so any other value gets
+                    // no name of its own.
+                    data.World[0] = 6;
+                    data.GameType[0] = 1;
+                    data.PlayerName[1] = "Milo";
+                    data.Score[1] = 200;
+                    data.World[1] = 1;
+                    data.GameType[1] = 1;
+                    data.PlayerName[2] = "Iris";
+                    data.Score[2] = 230;
+                    data.World[2] = 3; 
+                    data.GameType[2] = 1;
+                    data.PlayerName[3] = "Otto";
+                    data.Score[3] = 260;
+                    data.World[3] = 2;
+                    data.GameType[3] = 1;
+                    data.PlayerName[4] = "Tess";
+                    data.Score[4] = 290;
+                    data.World[4] = 5;
+                    data.GameType[4] = 1;
 
-                data.PlayerName[5] = "Hugo";
-                data.Score[5] = 7080;
-                data.World[5] = 4;
-                data.GameType[5] = 2;
-                data.PlayerName[6] = "Nell";
-                data.Score[6] = 5070;
-                data.World[6] = 3;
-                data.GameType[6] = 2;
-                data.PlayerName[7] = "Felix";
-                data.Score[7] = 3020;
-                data.World[7] = 1;
-                data.GameType[7] = 2;
-                data.PlayerName[8] = "Juno";
-                data.Score[8] = 1590;
-                data.World[8] = 3;
-                data.GameType[8] = 2;
-                data.PlayerName[9] = "Ezra";
-                data.Score[9] = 1060;
-                data.World[9] = 2;
-                data.GameType[9] = 2;
+                    data.PlayerName[5] = "Hugo";
+                    data.Score[5] = 7080;
+                    data.World[5] = 4;
+                    data.GameType[5] = 2;
+                    data.PlayerName[6] = "Nell";
+                    data.Score[6] = 5070;
+                    data.World[6] = 3;
+                    data.GameType[6] = 2;
+                    data.PlayerName[7] = "Felix";
+                    data.Score[7] = 3020;
+                    data.World[7] = 1;
+                    data.GameType[7] = 2;
+                    data.PlayerName[8] = "Juno";
+                    data.Score[8] = 1590;
+                    data.World[8] = 3;
+                    data.GameType[8] = 2;
+                    data.PlayerName[9] = "Ezra";
+                    data.Score[9] = 1060;
+                    data.World[9] = 2;
+                    data.GameType[9] = 2;
 
-                data.PlayerName[10] = "Lina";
-                data.Score[10] = 4025;
-                data.World[10] = 5;
-                data.GameType[10] = 3;
-                data.PlayerName[11] = "Bram";
-                data.Score[11] = 3500;
-                data.World[11] = 3;
-                data.GameType[11] = 3;
-                data.PlayerName[12] = "Cleo";
-                data.Score[12] = 3070;
-                data.World[12] = 4;
-                data.GameType[12] = 3;
-                data.PlayerName[13] = "Nico";
-                data.Score[13] = 2509;
-                data.World[13] = 5;
-                data.GameType[13] = 3;
-                data.PlayerName[14] = "Wren";
-                data.Score[14] = 2060;
-                data.World[14] = 1;
-                data.GameType[14] = 3;
-                SaveHighScores(container, data, HighScoresFilename);
+                    data.PlayerName[10] = "Lina";
+                    data.Score[10] = 4025;
+                    data.World[10] = 5;
+                    data.GameType[10] = 3;
+                    data.PlayerName[11] = "Bram";
+                    data.Score[11] = 3500;
+                    data.World[11] = 3;
+                    data.GameType[11] = 3;
+                    data.PlayerName[12] = "Cleo";
+                    data.Score[12] = 3070;
+                    data.World[12] = 4;
+                    data.GameType[12] = 3;
+                    data.PlayerName[13] = "Nico";
+                    data.Score[13] = 2509;
+                    data.World[13] = 5;
+                    data.GameType[13] = 3;
+                    data.PlayerName[14] = "Wren";
+                    data.Score[14] = 2060;
+                    data.World[14] = 1;
+                    data.GameType[14] = 3;
+                    SaveHighScores(container, data, HighScoresFilename);
+                }
             }
-            container.Dispose();
+            finally
+            {
+                container.Dispose();
+            }
         }
 
         /// <summary>
@@ -684,7 +692,7 @@ namespace RadRiverRun
         void LoadHighs()
         {
             // This call is outside the try below. A missing or unreadable file throws out to the
-            // catch in Update, and hsLoading and hsLoaded are then left unchanged.
+            // catch in Update, which clears hsLoading so that the next frame loads again.
             HighScoreData data = LoadHighScores(HighScoresFilename);
             try
             {
@@ -755,19 +763,24 @@ namespace RadRiverRun
             HighScoreData data;
 
             StorageContainer container = sDevice.OpenContainer(filename);
-
-            string filePath = Path.Combine(container.Path, filename);
-
-            using (FileStream stream = File.Open(filePath, FileMode.Open, FileAccess.Read))
+            try
             {
-                // XmlSerializer writes and reads only the public fields of HighScoreData. A
-                // renamed field stops matching files that were already written.
-                XmlSerializer serializer = new XmlSerializer(typeof(HighScoreData));
-                data = (HighScoreData)serializer.Deserialize(stream);
+                string filePath = Path.Combine(container.Path, filename);
+
+                using (FileStream stream = File.Open(filePath, FileMode.Open, FileAccess.Read))
+                {
+                    // XmlSerializer writes and reads only the public fields of HighScoreData. A
+                    // renamed field stops matching files that were already written.
+                    XmlSerializer serializer = new XmlSerializer(typeof(HighScoreData));
+                    data = (HighScoreData)serializer.Deserialize(stream);
+                }
             }
-            // This method opens and disposes its own container, unlike SaveHighScores, which uses
-            // the caller's container.
-            container.Dispose();
+            finally
+            {
+                // This method opens and disposes its own container, even when the read throws,
+                // unlike SaveHighScores, which uses the caller's container.
+                container.Dispose();
+            }
             return data;
         }
         /// <summary>

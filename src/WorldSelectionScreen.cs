@@ -249,9 +249,9 @@ namespace RadRiverRun
 
                 spriteBatch.Draw(overlayOne, fullscreen, new Color(fade, fade, fade)); 
                 // The caption is centred 60 px above the bottom of the title-safe area. The
-                // second, black pass is shifted one pixel right and down.
-                spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
+                // black shadow, drawn first, is shifted one pixel right and down.
                 spriteBatch.DrawString(font, worldText, new Vector2((fullscreen.Center.X - textSize.X * .5f) + 1, fullscreen.Bottom - 59), Color.Black);
+                spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
             }
             else if (currentWorld == 2)
             {
@@ -261,8 +261,8 @@ namespace RadRiverRun
                     textSize = font.MeasureString(worldText);
 
                     spriteBatch.Draw(overlayTwo, fullscreen, new Color(fade, fade, fade)); 
-                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                     spriteBatch.DrawString(font, worldText, new Vector2((fullscreen.Center.X - textSize.X * .5f) + 1, fullscreen.Bottom - 59), Color.Black);
+                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                 }
                 else
                 {
@@ -270,8 +270,8 @@ namespace RadRiverRun
                     textSize = font.MeasureString(worldText);
 
                     spriteBatch.Draw(overlayTwo, fullscreen, new Color(fade, fade, fade));
-                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                     spriteBatch.DrawString(font, worldText, new Vector2((fullscreen.Center.X - textSize.X * .5f) + 1, fullscreen.Bottom - 59), Color.Black);
+                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                 }
             }
             else if (currentWorld == 3)
@@ -282,8 +282,8 @@ namespace RadRiverRun
                     textSize = font.MeasureString(worldText);
 
                     spriteBatch.Draw(overlayThree, fullscreen, new Color(fade, fade, fade)); 
-                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                     spriteBatch.DrawString(font, worldText, new Vector2((fullscreen.Center.X - textSize.X * .5f) + 1, fullscreen.Bottom - 59), Color.Black);
+                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                 }
                 else
                 {
@@ -291,8 +291,8 @@ namespace RadRiverRun
                     textSize = font.MeasureString(worldText);
 
                     spriteBatch.Draw(overlayThree, fullscreen, new Color(fade, fade, fade)); 
-                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                     spriteBatch.DrawString(font, worldText, new Vector2((fullscreen.Center.X - textSize.X * .5f) + 1, fullscreen.Bottom - 59), Color.Black);
+                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                 }
             }
             else if (currentWorld == 4)
@@ -303,8 +303,8 @@ namespace RadRiverRun
                     textSize = font.MeasureString(worldText);
 
                     spriteBatch.Draw(overlayFour, fullscreen, new Color(fade, fade, fade)); 
-                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                     spriteBatch.DrawString(font, worldText, new Vector2((fullscreen.Center.X - textSize.X * .5f) + 1, fullscreen.Bottom - 59), Color.Black);
+                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                 }
                 else
                 {
@@ -312,8 +312,8 @@ namespace RadRiverRun
                     textSize = font.MeasureString(worldText);
 
                     spriteBatch.Draw(overlayFour, fullscreen, new Color(fade, fade, fade));
-                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                     spriteBatch.DrawString(font, worldText, new Vector2((fullscreen.Center.X - textSize.X * .5f) + 1, fullscreen.Bottom - 59), Color.Black);
+                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                 }
             }
             else if (currentWorld == 5)
@@ -324,8 +324,8 @@ namespace RadRiverRun
                     textSize = font.MeasureString(worldText);
 
                     spriteBatch.Draw(overlayFive, fullscreen, new Color(fade, fade, fade)); 
-                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                     spriteBatch.DrawString(font, worldText, new Vector2((fullscreen.Center.X - textSize.X * .5f) + 1, fullscreen.Bottom - 59), Color.Black);
+                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                 }
                 else
                 {
@@ -333,8 +333,8 @@ namespace RadRiverRun
                     textSize = font.MeasureString(worldText);
 
                     spriteBatch.Draw(overlayFive, fullscreen, new Color(fade, fade, fade));                     
-                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                     spriteBatch.DrawString(font, worldText, new Vector2((fullscreen.Center.X - textSize.X * .5f) + 1, fullscreen.Bottom - 59), Color.Black);
+                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                 }
             }
             else if (currentWorld == 6)
@@ -345,8 +345,8 @@ namespace RadRiverRun
                     textSize = font.MeasureString(worldText);
 
                     spriteBatch.Draw(overlaySix, fullscreen, new Color(fade, fade, fade)); 
-                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                     spriteBatch.DrawString(font, worldText, new Vector2((fullscreen.Center.X - textSize.X * .5f) + 1, fullscreen.Bottom - 59), Color.Black);
+                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                 }
                 else
                 {
@@ -354,8 +354,8 @@ namespace RadRiverRun
                     textSize = font.MeasureString(worldText);
 
                     spriteBatch.Draw(overlaySix, fullscreen, new Color(fade, fade, fade));
-                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                     spriteBatch.DrawString(font, worldText, new Vector2((fullscreen.Center.X - textSize.X * .5f) + 1, fullscreen.Bottom - 59), Color.Black);
+                    spriteBatch.DrawString(font, worldText, new Vector2(fullscreen.Center.X - textSize.X * .5f, fullscreen.Bottom - 60), Color.White);
                 }
             }
 

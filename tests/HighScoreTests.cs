@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
@@ -43,10 +44,15 @@ namespace RadRiverRun.Tests
         /// <summary>Opens the game over popup the way GameplayScreen does when a river ends.</summary>
         static void Finish(GameDriver game, int score, int seconds, int world, int gameType)
         {
-            StorageDevice device = (StorageDevice)typeof(MainMenuScreen)
-                .GetField("sDevice", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            game.Screens.AddScreen(new GameOverScreen(device, null, "Ace", score, seconds, null, 0, world, gameType), null);
+            game.Screens.AddScreen(new GameOverScreen(Device(), null, "Ace", score, seconds, null, 0, world, gameType), null);
             game.Step(30);
+        }
+
+        /// <summary>The storage device the main menu chose.</summary>
+        static StorageDevice Device()
+        {
+            return (StorageDevice)typeof(MainMenuScreen)
+                .GetField("sDevice", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
 
         [Fact]
@@ -138,6 +144,45 @@ namespace RadRiverRun.Tests
                 Finish(game, 5000, 290, 1, 1);   // ties the slowest Score Attack time
                 Finish(game, 1060, 0, 1, 2);     // ties the lowest Time Attack score
                 Assert.Equal(before, File.ReadAllText(TablePath(game)));
+            }
+        }
+
+        [Fact]
+        public void HighScoresLoadWithNoTableYetAndWithNoDeviceChosen()
+        {
+            using (GameDriver game = new GameDriver(true))
+            {
+                ChooseDevice(game);
+                File.Delete(TablePath(game));
+                // The board writes its own defaults when the table is missing.
+                game.Press(Keys.Enter);
+                Assert.Contains("Rowan: 3m 0s (Nuclear)", game.Lines);
+                game.Press(Keys.Escape);
+
+                // A board opened without a device asks for one, then loads.
+                game.Screens.AddScreen(new ScoreScreen(null), PlayerIndex.One);
+                game.Step(30);
+                Assert.Contains("Rowan: 3m 0s (Nuclear)", game.Lines);
+            }
+        }
+
+        [Fact]
+        public void ASaveThatFailsStillClearsTheMessageAndLeavesLaterSavesFree()
+        {
+            using (GameDriver game = new GameDriver(true))
+            {
+                ChooseDevice(game);
+                string table = File.ReadAllText(TablePath(game));
+                File.Delete(TablePath(game));
+                // The local result is short of the goal; the remote one is saved, and fails with no table.
+                game.Screens.AddScreen(new GameOverScreen(Device(), null, "Ace", 100, 125, "Rival", 5100, 1, 1), null);
+                game.Step(200);
+                Assert.False(game.Shows("Checking High Scores"));
+
+                game.Press(Keys.Escape);
+                File.WriteAllText(TablePath(game), table);
+                Finish(game, 5000, 210, 2, 1);
+                Assert.Contains("Ace 210 2", Board(game, 1));
             }
         }
 

@@ -144,6 +144,9 @@ namespace RadRiverRun.Tests
                 ClearRiver(river);
                 Field<Player>(river, "player").CurrentScore = 4950;
                 Drop(game, river, "greenBalls");
+                // Balls touched once the goal is reached neither count nor play a cue on the released sounds.
+                Drop(game, river, "blueBalls");
+                Drop(game, river, "redBalls");
                 game.StepUntil(() => game.Top is GameOverScreen);
                 game.Step(60);
 

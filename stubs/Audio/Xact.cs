@@ -1,7 +1,8 @@
 // Stand-in for XNA Game Studio 3.1's XACT audio: AudioEngine, WaveBank and SoundBank. Nothing is played:
 // the constructors only check that the file exists (path relative to the exe folder, '\' becomes '/'),
-// PlayCue is silent (also after Dispose), and Dispose may be called any number of times. Leaves out
-// cues, categories, variables, Update, streaming wave banks and the other members.
+// PlayCue is silent (after Dispose it throws ObjectDisposedException, as XNA's does), and Dispose may be
+// called any number of times. Leaves out cues, categories, variables, Update, streaming wave banks and
+// the other members.
 using System;
 using System.IO;
 
@@ -46,6 +47,8 @@ namespace Microsoft.Xna.Framework.Audio
     /// <summary>A sound bank (.xsb) of an engine; its cues are silent.</summary>
     public class SoundBank : IDisposable
     {
+        private bool isDisposed;
+
         public SoundBank(AudioEngine audioEngine, string filename)
         {
             AudioEngine.CheckFile(filename);
@@ -53,10 +56,15 @@ namespace Microsoft.Xna.Framework.Audio
 
         public void PlayCue(string name)
         {
+            if (isDisposed)
+            {
+                throw new ObjectDisposedException("SoundBank");
+            }
         }
 
         public void Dispose()
         {
+            isDisposed = true;
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for XNA Game Studio 3.1's StorageDevice (Microsoft.Xna.Framework.Storage).
-// Always connected; a container is a folder under RootPath (~/SavedGames/<program name> unless a test
-// sets it). Leaves out free space, device events and the player-specific containers.
+// Connected until a test removes it; a container is a folder under RootPath (~/SavedGames/<program name>
+// unless a test sets it). Leaves out free space, device events and the player-specific containers.
 using System;
 using System.IO;
 using System.Reflection;
@@ -20,9 +20,12 @@ namespace Microsoft.Xna.Framework.Storage
         {
         }
 
+        /// <summary>Set by a test to pull the device out.</summary>
+        internal bool Removed;
+
         public bool IsConnected
         {
-            get { return true; }
+            get { return !Removed; }
         }
 
         /// <summary>The folder RootPath/titleName, created if missing.</summary>
