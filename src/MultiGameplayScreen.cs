@@ -2192,7 +2192,7 @@ namespace RadRiverRun
                                         localWaterCraft.IsTagged = true;
                                     }
 
-                                    else if (localWaterCraft.IsTagged == true)
+                                    else if (localWaterCraft.IsTagged == true && localWaterCraft.JustTagged == false)
                                         localWaterCraft.IsTagged = false;
 
                                     soundBank.PlayCue("boing1");

@@ -329,7 +329,7 @@ namespace RadRiverRun.Tests
         }
 
         [Fact]
-        public void InTagTheTagPassesOnContact()
+        public void InTagTheTagPassesOnContactOnceTheFiveSecondGraceIsOver()
         {
             using (GameDriver game = new GameDriver(true))
             {
@@ -341,8 +341,15 @@ namespace RadRiverRun.Tests
                 Assert.True(rival.Player().Tagged);
                 Assert.True(game.Shows("You're IT! Get the other Player!"));
 
-                // The rival runs into the game's craft: the game is no longer IT.
-                rival.SendPlayer(((WaterCraft)GameSession(game).LocalGamers[0].Tag).Position, false, 0);
+                // The rival runs into the game's craft within the grace: the game stays IT.
+                WaterCraft mine = (WaterCraft)GameSession(game).LocalGamers[0].Tag;
+                rival.SendPlayer(mine.Position, false, 0);
+                game.Step(2);
+                Assert.True(rival.Player().Tagged);
+
+                // After it, the game is no longer IT.
+                game.Step(300);
+                rival.SendPlayer(mine.Position, false, 0);
                 game.Step(2);
                 Assert.False(rival.Player().Tagged);
             }
