@@ -487,6 +487,10 @@ namespace RadRiverRun
         {
             Guide.EndShowMessageBox(result);
 
+            // The handler has already disposed the session and gone to the main menu.
+            if (netwSession == null)
+                return;
+
             try 
             { 
                 LoadingScreen.Load(ScreenManager, false, null, new BackgroundScreen(), new LobbyScreen(content, netwSession, sDevice));

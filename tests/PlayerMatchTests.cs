@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
@@ -437,6 +438,14 @@ namespace RadRiverRun.Tests
                 TextWriter console = Console.Out;
                 StringWriter printed = new StringWriter();
                 Console.SetOut(printed);
+                // The teardown touches no null reference, not even in a swallowed exception.
+                int nullReferences = 0;
+                EventHandler<FirstChanceExceptionEventArgs> count = delegate(object sender, FirstChanceExceptionEventArgs e)
+                {
+                    if (e.Exception is NullReferenceException)
+                        nullReferences++;
+                };
+                AppDomain.CurrentDomain.FirstChanceException += count;
                 try
                 {
                     rival.Session.Dispose();
@@ -444,8 +453,10 @@ namespace RadRiverRun.Tests
                 }
                 finally
                 {
+                    AppDomain.CurrentDomain.FirstChanceException -= count;
                     Console.SetOut(console);
                 }
+                Assert.Equal(0, nullReferences);
                 Assert.True(session.IsDisposed);
                 if (inMatch)
                 {
