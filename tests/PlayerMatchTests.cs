@@ -269,6 +269,27 @@ namespace RadRiverRun.Tests
         }
 
         [Fact]
+        public void ALobbyHostedAfterAnotherInTheSameRunSendsTheWorldItPlays()
+        {
+            using (GameDriver game = new GameDriver(true))
+            {
+                Rival rival = new Rival();
+                MeetInTheLobby(game, rival, true);
+                game.Press(Keys.E, Keys.Escape);
+                Reach<MainMenuScreen>(game);
+
+                // Signed in already: the second press creates the session.
+                rival = new Rival();
+                game.Press(Keys.Down, Keys.Enter, Keys.Enter);
+                rival.Join();
+                Reach<LobbyScreen>(game);
+                int world = rival.Lobby()[0];
+                game.Press(Keys.X);
+                Assert.Equal(world, Field(StartMatch(game, rival), "currentWorld"));
+            }
+        }
+
+        [Fact]
         public void TheJoinedSideShowsTheHostsWorldAndPlaysTheHostsWorldLevelAndGameType()
         {
             using (GameDriver game = new GameDriver(true))
