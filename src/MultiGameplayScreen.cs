@@ -1763,11 +1763,11 @@ namespace RadRiverRun
                     {
                         int num = 0;
                         float tempFloat = 0f;
-                        if ((x - 1) > 0)
+                        if ((x - 1) >= 0)
                         {
                             tempFloat += heightData[x - 1, z];
                             num++;
-                            if ((z - 1) > 0)
+                            if ((z - 1) >= 0)
                             {
                                 tempFloat += heightData[x - 1, z - 1];
                                 num++;
@@ -1782,7 +1782,7 @@ namespace RadRiverRun
                         {
                             tempFloat += heightData[x + 1, z];
                             num++;
-                            if ((z - 1) > 0)
+                            if ((z - 1) >= 0)
                             {
                                 tempFloat += heightData[x + 1, z - 1];
                                 num++;
@@ -1793,7 +1793,7 @@ namespace RadRiverRun
                                 num++;
                             }
                         }
-                        if ((z - 1) > 0)
+                        if ((z - 1) >= 0)
                         {
                             tempFloat += heightData[x, z - 1];
                             num++;
