@@ -2156,10 +2156,10 @@ namespace RadRiverRun
                                     localWaterCraft.Accel = 0;
 
                                     // RandomBetween returns an integer from 135 to 224. It is
-                                    // passed as the yaw of the turn, so the new heading varies
-                                    // from hit to hit.
+                                    // the turn in degrees, so the craft bounces away roughly the
+                                    // way it came, by a little more or less from hit to hit.
                                     int randomAngle = RandomBetween(135, 225);
-                                    localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(randomAngle, 0, 0);
+                                    localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(randomAngle), 0, 0);
                                     localWaterCraft.Accel = 0.15f;
 
                                     soundBank.PlayCue("boing1");
@@ -2171,7 +2171,7 @@ namespace RadRiverRun
                                     localWaterCraft.Accel = 0;
 
                                     int randomAngle2 = RandomBetween(135, 225);
-                                    localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(randomAngle2, 0, 0);
+                                    localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(randomAngle2), 0, 0);
                                     localWaterCraft.Accel = 0.15f;
 
                                     soundBank.PlayCue("boing1");
@@ -2183,7 +2183,7 @@ namespace RadRiverRun
                                     localWaterCraft.Accel = 0;
 
                                     int randomAngle3 = RandomBetween(135, 225);
-                                    localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(randomAngle3, 0, 0);
+                                    localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(randomAngle3), 0, 0);
                                     localWaterCraft.Accel = 0.15f;
 
                                     // In tag mode a hit passes the tag. An untagged craft becomes
@@ -2234,7 +2234,7 @@ namespace RadRiverRun
                             localWaterCraft.Accel = 0;
 
                             int randomAngle = RandomBetween(135, 225);
-                            localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(randomAngle, 0, 0);
+                            localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(randomAngle), 0, 0);
                             localWaterCraft.Accel = 0.15f;
 
                             soundBank.PlayCue("boing1");
@@ -2842,7 +2842,7 @@ namespace RadRiverRun
                         localWaterCraft.Accel = 0;
 
                         int randomAngle = RandomBetween(135, 225);
-                        localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(randomAngle, 0, 0);
+                        localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(randomAngle), 0, 0);
                         localWaterCraft.Accel = 0.15f;
 
                         soundBank.PlayCue("boing1");
@@ -3158,8 +3158,8 @@ namespace RadRiverRun
             int angle = 0;
             for (float looper = 0; looper < 360; looper += 36)
             {
-                cX = xCoord + radius * (float)Math.Cos(looper);
-                cZ = zCoord + radius * (float)Math.Sin(looper);
+                cX = xCoord + radius * (float)Math.Cos(MathHelper.ToRadians(looper));
+                cZ = zCoord + radius * (float)Math.Sin(MathHelper.ToRadians(looper));
                 cPointsArray[angle, 0] = cX;
                 cPointsArray[angle, 1] = cZ;
                 angle++;
