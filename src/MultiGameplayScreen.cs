@@ -4423,7 +4423,7 @@ namespace RadRiverRun
             {
                 for (int z = 0; z < treeMap.Height; z++)
                 {
-                    treeMapValues[x, z] = treeMapColors[z + x * treeMap.Height].R;
+                    treeMapValues[x, z] = treeMapColors[x + z * treeMap.Width].R;
                 }
             }
 
