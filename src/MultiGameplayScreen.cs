@@ -4551,12 +4551,11 @@ namespace RadRiverRun
         }
 
         /// <summary>
-        /// Creates a new time-seeded Random on every call. The result runs from min to max-1, as
-        /// with Random.Next.
+        /// Uses the shared static Random, so calls in a tight loop still differ. The result runs
+        /// from min to max-1, as with Random.Next.
         /// </summary>
         public static int RandomNumber(int min, int max)
         {
-            Random random = new Random();
             return random.Next(min, max);
         }
 
