@@ -228,6 +228,20 @@ namespace RadRiverRun
             bloom.Visible = false;
             
         }
+
+
+        /// <summary>
+        /// Unhooks the session events once the screen is removed, so a session that lives on into
+        /// the match does not call this lobby when it ends.
+        /// </summary>
+        public override void UnloadContent()
+        {
+            if (networkSession != null)
+            {
+                networkSession.SessionEnded -= SessionEndedEventHandler;
+                networkSession.GamerLeft -= GamerLeftEventHandler;
+            }
+        }
         #endregion
 
         #region Update

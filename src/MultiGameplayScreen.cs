@@ -1973,6 +1973,13 @@ namespace RadRiverRun
             audioEngine.Dispose();
             waveBank.Dispose();
             soundBank.Dispose();
+
+            // A session that lives on, back in the lobby, must not call this removed screen.
+            if (netwSession != null)
+            {
+                netwSession.SessionEnded -= SessionEndedEventHandler;
+                netwSession.GamerLeft -= GamerLeftEventHandler;
+            }
         }
 
         #endregion
