@@ -487,6 +487,10 @@ namespace RadRiverRun
         {
             Guide.EndShowMessageBox(result);
 
+            // The handler has already disposed the session and gone to the main menu.
+            if (netwSession == null)
+                return;
+
             try 
             { 
                 LoadingScreen.Load(ScreenManager, false, null, new BackgroundScreen(), new LobbyScreen(content, netwSession, sDevice));
@@ -1759,11 +1763,11 @@ namespace RadRiverRun
                     {
                         int num = 0;
                         float tempFloat = 0f;
-                        if ((x - 1) > 0)
+                        if ((x - 1) >= 0)
                         {
                             tempFloat += heightData[x - 1, z];
                             num++;
-                            if ((z - 1) > 0)
+                            if ((z - 1) >= 0)
                             {
                                 tempFloat += heightData[x - 1, z - 1];
                                 num++;
@@ -1778,7 +1782,7 @@ namespace RadRiverRun
                         {
                             tempFloat += heightData[x + 1, z];
                             num++;
-                            if ((z - 1) > 0)
+                            if ((z - 1) >= 0)
                             {
                                 tempFloat += heightData[x + 1, z - 1];
                                 num++;
@@ -1789,7 +1793,7 @@ namespace RadRiverRun
                                 num++;
                             }
                         }
-                        if ((z - 1) > 0)
+                        if ((z - 1) >= 0)
                         {
                             tempFloat += heightData[x, z - 1];
                             num++;
@@ -1969,6 +1973,13 @@ namespace RadRiverRun
             audioEngine.Dispose();
             waveBank.Dispose();
             soundBank.Dispose();
+
+            // A session that lives on, back in the lobby, must not call this removed screen.
+            if (netwSession != null)
+            {
+                netwSession.SessionEnded -= SessionEndedEventHandler;
+                netwSession.GamerLeft -= GamerLeftEventHandler;
+            }
         }
 
         #endregion
@@ -2152,10 +2163,10 @@ namespace RadRiverRun
                                     localWaterCraft.Accel = 0;
 
                                     // RandomBetween returns an integer from 135 to 224. It is
-                                    // passed as the yaw of the turn, so the new heading varies
-                                    // from hit to hit.
+                                    // the turn in degrees, so the craft bounces away roughly the
+                                    // way it came, by a little more or less from hit to hit.
                                     int randomAngle = RandomBetween(135, 225);
-                                    localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(randomAngle, 0, 0);
+                                    localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(randomAngle), 0, 0);
                                     localWaterCraft.Accel = 0.15f;
 
                                     soundBank.PlayCue("boing1");
@@ -2167,7 +2178,7 @@ namespace RadRiverRun
                                     localWaterCraft.Accel = 0;
 
                                     int randomAngle2 = RandomBetween(135, 225);
-                                    localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(randomAngle2, 0, 0);
+                                    localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(randomAngle2), 0, 0);
                                     localWaterCraft.Accel = 0.15f;
 
                                     soundBank.PlayCue("boing1");
@@ -2179,7 +2190,7 @@ namespace RadRiverRun
                                     localWaterCraft.Accel = 0;
 
                                     int randomAngle3 = RandomBetween(135, 225);
-                                    localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(randomAngle3, 0, 0);
+                                    localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(randomAngle3), 0, 0);
                                     localWaterCraft.Accel = 0.15f;
 
                                     // In tag mode a hit passes the tag. An untagged craft becomes
@@ -2192,7 +2203,7 @@ namespace RadRiverRun
                                         localWaterCraft.IsTagged = true;
                                     }
 
-                                    else if (localWaterCraft.IsTagged == true)
+                                    else if (localWaterCraft.IsTagged == true && localWaterCraft.JustTagged == false)
                                         localWaterCraft.IsTagged = false;
 
                                     soundBank.PlayCue("boing1");
@@ -2230,7 +2241,7 @@ namespace RadRiverRun
                             localWaterCraft.Accel = 0;
 
                             int randomAngle = RandomBetween(135, 225);
-                            localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(randomAngle, 0, 0);
+                            localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(randomAngle), 0, 0);
                             localWaterCraft.Accel = 0.15f;
 
                             soundBank.PlayCue("boing1");
@@ -2838,7 +2849,7 @@ namespace RadRiverRun
                         localWaterCraft.Accel = 0;
 
                         int randomAngle = RandomBetween(135, 225);
-                        localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(randomAngle, 0, 0);
+                        localWaterCraft.CurrentDirection *= Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(randomAngle), 0, 0);
                         localWaterCraft.Accel = 0.15f;
 
                         soundBank.PlayCue("boing1");
@@ -3154,8 +3165,8 @@ namespace RadRiverRun
             int angle = 0;
             for (float looper = 0; looper < 360; looper += 36)
             {
-                cX = xCoord + radius * (float)Math.Cos(looper);
-                cZ = zCoord + radius * (float)Math.Sin(looper);
+                cX = xCoord + radius * (float)Math.Cos(MathHelper.ToRadians(looper));
+                cZ = zCoord + radius * (float)Math.Sin(MathHelper.ToRadians(looper));
                 cPointsArray[angle, 0] = cX;
                 cPointsArray[angle, 1] = cZ;
                 angle++;
@@ -4419,7 +4430,7 @@ namespace RadRiverRun
             {
                 for (int z = 0; z < treeMap.Height; z++)
                 {
-                    treeMapValues[x, z] = treeMapColors[z + x * treeMap.Height].R;
+                    treeMapValues[x, z] = treeMapColors[x + z * treeMap.Width].R;
                 }
             }
 
@@ -4547,12 +4558,11 @@ namespace RadRiverRun
         }
 
         /// <summary>
-        /// Creates a new time-seeded Random on every call. The result runs from min to max-1, as
-        /// with Random.Next.
+        /// Uses the shared static Random, so calls in a tight loop still differ. The result runs
+        /// from min to max-1, as with Random.Next.
         /// </summary>
         public static int RandomNumber(int min, int max)
         {
-            Random random = new Random();
             return random.Next(min, max);
         }
 

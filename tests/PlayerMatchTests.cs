@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
@@ -268,6 +269,27 @@ namespace RadRiverRun.Tests
         }
 
         [Fact]
+        public void ALobbyHostedAfterAnotherInTheSameRunSendsTheWorldItPlays()
+        {
+            using (GameDriver game = new GameDriver(true))
+            {
+                Rival rival = new Rival();
+                MeetInTheLobby(game, rival, true);
+                game.Press(Keys.E, Keys.Escape);
+                Reach<MainMenuScreen>(game);
+
+                // Signed in already: the second press creates the session.
+                rival = new Rival();
+                game.Press(Keys.Down, Keys.Enter, Keys.Enter);
+                rival.Join();
+                Reach<LobbyScreen>(game);
+                int world = rival.Lobby()[0];
+                game.Press(Keys.X);
+                Assert.Equal(world, Field(StartMatch(game, rival), "currentWorld"));
+            }
+        }
+
+        [Fact]
         public void TheJoinedSideShowsTheHostsWorldAndPlaysTheHostsWorldLevelAndGameType()
         {
             using (GameDriver game = new GameDriver(true))
@@ -329,7 +351,7 @@ namespace RadRiverRun.Tests
         }
 
         [Fact]
-        public void InTagTheTagPassesOnContact()
+        public void InTagTheTagPassesOnContactOnceTheFiveSecondGraceIsOver()
         {
             using (GameDriver game = new GameDriver(true))
             {
@@ -341,8 +363,15 @@ namespace RadRiverRun.Tests
                 Assert.True(rival.Player().Tagged);
                 Assert.True(game.Shows("You're IT! Get the other Player!"));
 
-                // The rival runs into the game's craft: the game is no longer IT.
-                rival.SendPlayer(((WaterCraft)GameSession(game).LocalGamers[0].Tag).Position, false, 0);
+                // The rival runs into the game's craft within the grace: the game stays IT.
+                WaterCraft mine = (WaterCraft)GameSession(game).LocalGamers[0].Tag;
+                rival.SendPlayer(mine.Position, false, 0);
+                game.Step(2);
+                Assert.True(rival.Player().Tagged);
+
+                // After it, the game is no longer IT.
+                game.Step(300);
+                rival.SendPlayer(mine.Position, false, 0);
                 game.Step(2);
                 Assert.False(rival.Player().Tagged);
             }
@@ -430,6 +459,14 @@ namespace RadRiverRun.Tests
                 TextWriter console = Console.Out;
                 StringWriter printed = new StringWriter();
                 Console.SetOut(printed);
+                // The teardown touches no null reference, not even in a swallowed exception.
+                int nullReferences = 0;
+                EventHandler<FirstChanceExceptionEventArgs> count = delegate(object sender, FirstChanceExceptionEventArgs e)
+                {
+                    if (e.Exception is NullReferenceException)
+                        nullReferences++;
+                };
+                AppDomain.CurrentDomain.FirstChanceException += count;
                 try
                 {
                     rival.Session.Dispose();
@@ -437,8 +474,10 @@ namespace RadRiverRun.Tests
                 }
                 finally
                 {
+                    AppDomain.CurrentDomain.FirstChanceException -= count;
                     Console.SetOut(console);
                 }
+                Assert.Equal(0, nullReferences);
                 Assert.True(session.IsDisposed);
                 if (inMatch)
                 {
