@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
+using Microsoft.Xna.Framework.Storage;
 using Xunit;
 
 namespace RadRiverRun.Tests
@@ -211,6 +212,21 @@ namespace RadRiverRun.Tests
                 Assert.False(rival.Session.IsHost);
                 Assert.Equal(Me, rival.Session.Host.Gamertag);
                 Assert.True(game.Shows(Rival.Name + " - Isn't ready yet!"));
+            }
+        }
+
+        [Fact]
+        public void PlayerMatchAsksForAStorageDeviceAgainWhenTheChosenOneWasRemoved()
+        {
+            using (GameDriver game = new GameDriver(true))
+            {
+                OpenSessionMenu(game);
+                StorageDevice chosen = (StorageDevice)Field(game.Top, "sDevice");
+                game.Press(Keys.Escape);
+                chosen.Removed = true;
+                game.Press(Keys.Enter);
+                Assert.IsType<CreateOrFindSessionScreen>(game.Top);
+                Assert.True(((StorageDevice)Field(game.Top, "sDevice")).IsConnected);
             }
         }
 
