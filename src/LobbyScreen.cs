@@ -102,7 +102,7 @@ namespace RadRiverRun
             soundBank = new SoundBank(audioEngine, @"Content\Audio\Sound Bank.xsb");
             soundBank.PlayCue("LobbyBackground");
 
-            // Random.Next excludes the upper bound, so the level is 1 to 9.
+            // The level is 1 to 10.
             levelNum = RandomNumber(1, 10);
             currentLevel = levelNum;
 
@@ -882,8 +882,8 @@ namespace RadRiverRun
         public static int RandomNumber(int min, int max)
         {
             Random random = new Random();
-            // Returns a value from min up to but not including max.
-            return random.Next(min, max);
+            // Returns a value from min up to and including max.
+            return random.Next(min, max + 1);
         }
         #endregion
 

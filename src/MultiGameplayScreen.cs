@@ -596,7 +596,7 @@ namespace RadRiverRun
                     int newVehicle = 0;
 
                     // In trial mode the vehicle and colour are always 1 and blue. Otherwise
-                    // Random.Next returns min up to max-1.
+                    // RandomNumber returns min up to max.
                     if (Guide.IsTrialMode || Guide.SimulateTrialMode)
                         newVehicle = 1;
                     else
@@ -4559,11 +4559,11 @@ namespace RadRiverRun
 
         /// <summary>
         /// Uses the shared static Random, so calls in a tight loop still differ. The result runs
-        /// from min to max-1, as with Random.Next.
+        /// from min to max, both included.
         /// </summary>
         public static int RandomNumber(int min, int max)
         {
-            return random.Next(min, max);
+            return random.Next(min, max + 1);
         }
 
         /// <summary>
