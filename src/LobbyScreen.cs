@@ -229,7 +229,6 @@ namespace RadRiverRun
             
         }
 
-
         /// <summary>
         /// Unhooks the session events once the screen is removed, so a session that lives on into
         /// the match does not call this lobby when it ends.
