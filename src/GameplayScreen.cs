@@ -599,7 +599,7 @@ namespace RadRiverRun
             sBatch = new SpriteBatch(grDevice);
             asBatch = new AlignedSpriteBatch(grDevice);
 
-            aspectRatio = (float)grDevice.Viewport.AspectRatio;
+            aspectRatio = grDevice.Viewport.AspectRatio;
 
             // Load the generic MainEffects 
             effect = content.Load<Effect>(@"FX\MainEffects");
@@ -2668,9 +2668,9 @@ namespace RadRiverRun
 
             switch (currentGamePlayState) {
                 case GamePlayState.PlayingScore:
-                    asBatch.Draw(recTexture, new Rectangle((int)titleSafeArea.Left - 10, (int)titleSafeArea.Top, (int)waterCraftScoreSize.X + 15, (int)waterCraftScoreSize.Y + 5),
+                    asBatch.Draw(recTexture, new Rectangle(titleSafeArea.Left - 10, titleSafeArea.Top, (int)waterCraftScoreSize.X + 15, (int)waterCraftScoreSize.Y + 5),
                                      new Color(0f, 0f, 0f, 0.3f));
-                    asBatch.Draw(recTexture, new Rectangle((int)titleSafeArea.Right - (widthSize + 10), titleSafeArea.Top, widthSize + 20, (int)waterCraftScoreSize.Y * 2),
+                    asBatch.Draw(recTexture, new Rectangle(titleSafeArea.Right - (widthSize + 10), titleSafeArea.Top, widthSize + 20, (int)waterCraftScoreSize.Y * 2),
                         new Color(0f, 0f, 0f, 0.3f));
                     asBatch.DrawString(gameFont3, playerMessage + ": ", playerPositionShadowRight, Color.Black);
                     asBatch.DrawString(gameFont3, playerMessage + ": ", playerPositionShadow, Color.WhiteSmoke);
@@ -2684,9 +2684,9 @@ namespace RadRiverRun
                     asBatch.DrawString(gameFont2, tempTimeDisplay, timeRemainingPositionShadow, Color.White, Alignment.Right);
                     break;
                 case GamePlayState.PlayingTime:
-                    asBatch.Draw(recTexture, new Rectangle((int)titleSafeArea.Left - 10, (int)titleSafeArea.Top, (int)waterCraftScoreSize.X + 15, (int)waterCraftScoreSize.Y + 5),
+                    asBatch.Draw(recTexture, new Rectangle(titleSafeArea.Left - 10, titleSafeArea.Top, (int)waterCraftScoreSize.X + 15, (int)waterCraftScoreSize.Y + 5),
                                      new Color(0f, 0f, 0f, 0.3f));
-                    asBatch.Draw(recTexture, new Rectangle((int)titleSafeArea.Right - (widthSize + 10), titleSafeArea.Top, widthSize + 20, (int)waterCraftScoreSize.Y * 2),
+                    asBatch.Draw(recTexture, new Rectangle(titleSafeArea.Right - (widthSize + 10), titleSafeArea.Top, widthSize + 20, (int)waterCraftScoreSize.Y * 2),
                         new Color(0f, 0f, 0f, 0.3f));
                     asBatch.DrawString(gameFont3, playerMessage + ": ", playerPositionShadowRight, Color.Black);
                     asBatch.DrawString(gameFont3, playerMessage + ": ", playerPositionShadow, Color.WhiteSmoke);

@@ -424,17 +424,17 @@ namespace RadRiverRun
                 {
                     PlayerIndex playerIndex = gamer.SignedInGamer.PlayerIndex;
 
-                    if (input.IsMenuSelect((PlayerIndex?)playerIndex, out playerIndexMenuSelect))
+                    if (input.IsMenuSelect(playerIndex, out playerIndexMenuSelect))
                     {
                         HandleMenuSelect(gamer);
                     }
-                    else if (input.IsMenuCancel((PlayerIndex?)playerIndex, out playerIndexMenuSelect))
+                    else if (input.IsMenuCancel(playerIndex, out playerIndexMenuSelect))
                     {
                         HandleMenuCancel(gamer);
                     }
 
                     //Handle vehicle selection
-                    if (input.IsNewButtonPress(Buttons.Y, (PlayerIndex?)playerIndex, out playerIndex))
+                    if (input.IsNewButtonPress(Buttons.Y, playerIndex, out playerIndex))
                     {
                         // Cycles the vehicle 1 to 6: at 6 it steps to 7, which wraps back to 1.
                         if (localVehicle <= 6)
@@ -448,7 +448,7 @@ namespace RadRiverRun
                     }
 
                     //Handle Color Selection
-                    if (input.IsNewButtonPress(Buttons.X, (PlayerIndex?)playerIndex, out playerIndex))
+                    if (input.IsNewButtonPress(Buttons.X, playerIndex, out playerIndex))
                     {
                         // Cycles 0 to 4, where 0 means no colour chosen. Example: 4 becomes 5,
                         // which wraps to 0.
@@ -463,7 +463,7 @@ namespace RadRiverRun
                     }
 
                     //Handle World Selection
-                    if (input.IsNewButtonPress(Buttons.RightShoulder, (PlayerIndex?)playerIndex, out playerIndex))
+                    if (input.IsNewButtonPress(Buttons.RightShoulder, playerIndex, out playerIndex))
                     {
                         if (gamer.IsHost)
                         {
@@ -482,7 +482,7 @@ namespace RadRiverRun
                     }
 
                     //Handle Game Type Selection
-                    if (input.IsNewButtonPress(Buttons.LeftShoulder, (PlayerIndex?)playerIndex, out playerIndex))
+                    if (input.IsNewButtonPress(Buttons.LeftShoulder, playerIndex, out playerIndex))
                     {
                         if (gamer.IsHost)
                         {

@@ -550,7 +550,7 @@ namespace RadRiverRun
             grDevice = ScreenManager.GraphicsDevice;
             sBatch = new SpriteBatch(grDevice);
             asBatch = new AlignedSpriteBatch(grDevice);
-            aspectRatio = (float)grDevice.Viewport.AspectRatio;
+            aspectRatio = grDevice.Viewport.AspectRatio;
 
             effect = content.Load<Effect>(@"FX\MainEffects");
             bbEffect = content.Load<Effect>(@"FX\bbEffect");
@@ -3283,7 +3283,7 @@ namespace RadRiverRun
                     // Stick input adds to the yaw rate by 0.0008 per update, capped at ±0.035.
                     // Example: full stick for 44 updates reaches the cap. When the stick moves
                     // back toward centre, the rate drops to 0 at once instead of easing out.
-                    localWaterCraft.Yaw -= (float)currentGamePadState.ThumbSticks.Left.X * 0.0008f;
+                    localWaterCraft.Yaw -= currentGamePadState.ThumbSticks.Left.X * 0.0008f;
                     if (localWaterCraft.Yaw >= 0.035f)
                         localWaterCraft.Yaw = 0.035f;
                     else if (localWaterCraft.Yaw <= -0.035f)
@@ -3416,7 +3416,7 @@ namespace RadRiverRun
             // The camera blends 5% toward the craft's rotation every update. This gives a lagging,
             // smooth chase rather than snapping on every turn.
             specialCameraRotation = Quaternion.Lerp(specialCameraRotation, localWaterCraft.Rotation, 0.05f);
-            Matrix rotation = Matrix.CreateRotationX((float)updownRot) * Matrix.CreateRotationY((float)leftrightRot);
+            Matrix rotation = Matrix.CreateRotationX(updownRot) * Matrix.CreateRotationY(leftrightRot);
             Vector3 cameraOriginalTarget = localWaterCraft.Position;
             Vector3 cameraRotatedTarget = Vector3.Transform(cameraOriginalTarget, rotation);
             Vector3 cameraFinalTarget = localWaterCraft.Position;
@@ -3602,15 +3602,15 @@ namespace RadRiverRun
             string worldDrawable = worldMessage;
             Vector2 worldTextSize = gameFont3.MeasureString(worldDrawable);
 
-            Vector2 gameMessagePosition = new Vector2(titleSafeArea.Left, (float)titleSafeArea.Bottom);
-            Vector2 gameMessageShadowPosition = new Vector2(titleSafeArea.Left + 1, (float)titleSafeArea.Bottom + 1);
-            Vector2 worldMessagePosition = new Vector2(titleSafeArea.Right - worldTextSize.X, (float)titleSafeArea.Bottom);
-            Vector2 worldMessageShadowPosition = new Vector2(titleSafeArea.Right - (worldTextSize.X - 1), (float)titleSafeArea.Bottom + 1);
+            Vector2 gameMessagePosition = new Vector2(titleSafeArea.Left, titleSafeArea.Bottom);
+            Vector2 gameMessageShadowPosition = new Vector2(titleSafeArea.Left + 1, titleSafeArea.Bottom + 1);
+            Vector2 worldMessagePosition = new Vector2(titleSafeArea.Right - worldTextSize.X, titleSafeArea.Bottom);
+            Vector2 worldMessageShadowPosition = new Vector2(titleSafeArea.Right - (worldTextSize.X - 1), titleSafeArea.Bottom + 1);
 
             string myNameDrawing = playerOne.PlayerName;
             string myNameWithSeperator = myNameDrawing + ": ";
-            Vector2 myNamePosition = new Vector2((float)titleSafeArea.Left, (float)titleSafeArea.Top);
-            Vector2 myNameShadowPostion = new Vector2((float)titleSafeArea.Left + 1, (float)titleSafeArea.Top + 1);
+            Vector2 myNamePosition = new Vector2(titleSafeArea.Left, titleSafeArea.Top);
+            Vector2 myNameShadowPostion = new Vector2(titleSafeArea.Left + 1, titleSafeArea.Top + 1);
             Vector2 myNameDrawableText = gameFont3.MeasureString(myNameWithSeperator);
 
             // The opponent's name and score show only after their first PlayerData packet has set
@@ -3623,8 +3623,8 @@ namespace RadRiverRun
                 string theirScoreDrawing = remotePlayer.CurrentScore.ToString();
                 Vector2 theirScoreMeasurement = gameFont3.MeasureString(theirNameWithSep + theirScoreDrawing);
 
-                Vector2 theirScorePosition = new Vector2(titleSafeArea.Right - theirScoreMeasurement.X, (float)titleSafeArea.Top);
-                Vector2 theirScoreShadowPosition = new Vector2(titleSafeArea.Right - (theirScoreMeasurement.X + 1), (float)titleSafeArea.Top + 1);
+                Vector2 theirScorePosition = new Vector2(titleSafeArea.Right - theirScoreMeasurement.X, titleSafeArea.Top);
+                Vector2 theirScoreShadowPosition = new Vector2(titleSafeArea.Right - (theirScoreMeasurement.X + 1), titleSafeArea.Top + 1);
 
                 asBatch.Draw(recTexture, new Rectangle(titleSafeArea.Right - ((int)theirScoreMeasurement.X + 10), titleSafeArea.Top,
                                         (int)theirScoreMeasurement.X + 10, (int)theirScoreMeasurement.Y + 5), new Color(0, 0, 0, 0.3f));
@@ -3774,8 +3774,8 @@ namespace RadRiverRun
             {
                 string waitingMessage = "Waiting for Player";
                 Vector2 waitTextSize = tagFont.MeasureString(waitingMessage);
-                Vector2 waitMessagePosition = new Vector2(titleSafeArea.Center.X - waitTextSize.X * 0.5f, (float)titleSafeArea.Center.Y);
-                Vector2 waitShadowMessagePosition = new Vector2(titleSafeArea.Center.X - (waitTextSize.X * 0.5f - 1), (float)titleSafeArea.Center.Y + 1);
+                Vector2 waitMessagePosition = new Vector2(titleSafeArea.Center.X - waitTextSize.X * 0.5f, titleSafeArea.Center.Y);
+                Vector2 waitShadowMessagePosition = new Vector2(titleSafeArea.Center.X - (waitTextSize.X * 0.5f - 1), titleSafeArea.Center.Y + 1);
 
                 asBatch.DrawString(tagFont, waitingMessage, waitShadowMessagePosition, Color.Black, Alignment.Center);
                 asBatch.DrawString(tagFont, waitingMessage, waitMessagePosition, Color.White, Alignment.Center);
@@ -4349,7 +4349,7 @@ namespace RadRiverRun
 
             grDevice.SetRenderTarget(0, refractionRenderTarget);
             // This clear colour is what the refraction shows where no terrain was drawn.
-            grDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, new Color((byte)175, (byte)153, (byte)124), 1.0f, 0);
+            grDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, new Color(175, 153, 124), 1.0f, 0);
 
             DrawTerrain(viewMatrix);
 
