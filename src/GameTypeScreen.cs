@@ -112,8 +112,7 @@ namespace RadRiverRun
         {
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
             Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
-            Rectangle area = viewport.TitleSafeArea;
-            Rectangle fullArea = new Rectangle(area.Left, area.Top, area.Width, area.Height);
+            Rectangle fullArea = viewport.TitleSafeArea;
             // Scales the tint's RGB rather than its alpha, so the screen fades to black during
             // transitions.
             byte fadeAlpha = TransitionAlpha;

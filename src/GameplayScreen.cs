@@ -769,9 +769,7 @@ namespace RadRiverRun
                         obstacles[i].Reset();
                         obstacles[i].RespawnTime = obstacleRespawn;
                         obstacles[i].RespawningTime = 0;
-                        float rot = 0;
-                        rot = RandomNumber(1, 359);
-                        obstacles[i].Rotation = rot;
+                        obstacles[i].Rotation = RandomNumber(1, 359);
                     }
                     else
                     {
@@ -2603,7 +2601,6 @@ namespace RadRiverRun
                     break;
             }
             #endregion
-            string playerWorldMessage = worldMessage;
 
 
             string playerMessage = player.PlayerName;
@@ -2640,7 +2637,7 @@ namespace RadRiverRun
             }
 
             Vector2 instructionMessageSize = gameFont3.MeasureString(instructionMessage);
-            Vector2 playerMessageSize = gameFont3.MeasureString(playerWorldMessage);
+            Vector2 playerMessageSize = gameFont3.MeasureString(worldMessage);
 
             int widthSize = 0;
             if (instructionMessageSize.X > playerMessageSize.X)
@@ -3213,8 +3210,7 @@ namespace RadRiverRun
 
         public static int RandomNumber(int min, int max)
         {
-            System.Random num = random;
-            return num.Next(min, max + 1);
+            return random.Next(min, max + 1);
         }
         private T FindComponent<T>()
         {

@@ -736,8 +736,7 @@ namespace RadRiverRun
             // Right-aligns the world name against the title-safe area's right edge.
             Vector2 textPosGameType = new Vector2(viewportRectangle.Right - textSizeGameType.X,
                                                   viewportRectangle.Bottom);
-            Color textColorGameType = Color.White;
-            spriteBatch.DrawString(spriteFont, worldSelection, textPosGameType, FadeAlphaDuringTransition(textColorGameType));
+            spriteBatch.DrawString(spriteFont, worldSelection, textPosGameType, FadeAlphaDuringTransition(Color.White));
 
             spriteBatch.End();
         }

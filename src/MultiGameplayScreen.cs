@@ -889,9 +889,7 @@ namespace RadRiverRun
                 obstacles[i].Reset();
                 obstacles[i].RespawnTime = obstacleRespawn;
                 obstacles[i].RespawningTime = 0;
-                float newRot = 0;
-                newRot = RandomNumber(1, 359);
-                obstacles[i].Rotation = newRot;
+                obstacles[i].Rotation = RandomNumber(1, 359);
             }
         }
 
@@ -3599,16 +3597,14 @@ namespace RadRiverRun
                     break;
             }
 
-            string worldDrawable = worldMessage;
-            Vector2 worldTextSize = gameFont3.MeasureString(worldDrawable);
+            Vector2 worldTextSize = gameFont3.MeasureString(worldMessage);
 
             Vector2 gameMessagePosition = new Vector2(titleSafeArea.Left, titleSafeArea.Bottom);
             Vector2 gameMessageShadowPosition = new Vector2(titleSafeArea.Left + 1, titleSafeArea.Bottom + 1);
             Vector2 worldMessagePosition = new Vector2(titleSafeArea.Right - worldTextSize.X, titleSafeArea.Bottom);
             Vector2 worldMessageShadowPosition = new Vector2(titleSafeArea.Right - (worldTextSize.X - 1), titleSafeArea.Bottom + 1);
 
-            string myNameDrawing = playerOne.PlayerName;
-            string myNameWithSeperator = myNameDrawing + ": ";
+            string myNameWithSeperator = playerOne.PlayerName + ": ";
             Vector2 myNamePosition = new Vector2(titleSafeArea.Left, titleSafeArea.Top);
             Vector2 myNameShadowPostion = new Vector2(titleSafeArea.Left + 1, titleSafeArea.Top + 1);
             Vector2 myNameDrawableText = gameFont3.MeasureString(myNameWithSeperator);
@@ -3617,8 +3613,7 @@ namespace RadRiverRun
             // a name.
             if (remotePlayer.PlayerName != null)
             {
-                string theirNameDrawing = remotePlayer.PlayerName;
-                string theirNameWithSep = theirNameDrawing + ": ";
+                string theirNameWithSep = remotePlayer.PlayerName + ": ";
                 Vector2 theirNameSizeText = gameFont3.MeasureString(theirNameWithSep);
                 string theirScoreDrawing = remotePlayer.CurrentScore.ToString();
                 Vector2 theirScoreMeasurement = gameFont3.MeasureString(theirNameWithSep + theirScoreDrawing);
