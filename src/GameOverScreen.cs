@@ -383,25 +383,25 @@ namespace RadRiverRun
 
             // The banner is drawn at one third of its texture size, centred horizontally, and
             // starts 60 px above the top of the title-safe area.
-            Rectangle messageBoxRectangle = new Rectangle(fullscreen.Center.X - (gameOverTexture.Width / 6), fullscreen.Top - 60, gameOverTexture.Width / 3, gameOverTexture.Height / 3);
+            Rectangle gameOverRectangle = new Rectangle(fullscreen.Center.X - (gameOverTexture.Width / 6), fullscreen.Top - 60, gameOverTexture.Width / 3, gameOverTexture.Height / 3);
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
-            spriteBatch.Draw(gameOverTexture, messageBoxRectangle, new Color(fade, fade, fade));
+            spriteBatch.Draw(gameOverTexture, gameOverRectangle, new Color(fade, fade, fade));
 
             if (scoresSaving || showMessage)
             {
                 Color color = new Color(255, 255, 255, TransitionAlpha);
                 string message = "Checking High Scores";
                 Vector2 textSize = font.MeasureString(message);
-                Vector2 textOrigin = new Vector2(ferretTexture.Width);
+                Vector2 ferretSize = new Vector2(ferretTexture.Width);
                 Vector2 textPosition = new Vector2(fullscreen.Center.X - (textSize.X / 2), fullscreen.Center.Y - 100);
                 spriteBatch.DrawString(font, message, textPosition, color);
 
                 // Spins at 3 radians per second of total game time, about one turn every 2.1 s. It
                 // rotates around half the texture width on both axes.
-                float textRotation = (float)gameTime.TotalGameTime.TotalSeconds * 3f;
-                Vector2 ferretPosition = new Vector2(textPosition.X + (textSize.X / 2), textPosition.Y - (textSize.Y + textOrigin.Y));
-                spriteBatch.Draw(ferretTexture, ferretPosition, null, color, textRotation, textOrigin / 2, 1.0f, SpriteEffects.None, 0);
+                float ferretRotation = (float)gameTime.TotalGameTime.TotalSeconds * 3f;
+                Vector2 ferretPosition = new Vector2(textPosition.X + (textSize.X / 2), textPosition.Y - (textSize.Y + ferretSize.Y));
+                spriteBatch.Draw(ferretTexture, ferretPosition, null, color, ferretRotation, ferretSize / 2, 1.0f, SpriteEffects.None, 0);
             }
             spriteBatch.End();
             

@@ -88,8 +88,8 @@ namespace RadRiverRun
                     // cannot block selection.
                     if (Guide.IsTrialMode || Guide.SimulateTrialMode)
                     {
-                        MessageBoxScreen confirmDeleteMessageBox = new MessageBoxScreen(Resources.TypeTrialNotice, false);
-                        ScreenManager.AddScreen(confirmDeleteMessageBox, ControllingPlayer);
+                        MessageBoxScreen messageBox = new MessageBoxScreen(Resources.TypeTrialNotice, false);
+                        ScreenManager.AddScreen(messageBox, ControllingPlayer);
                     }
                     else
                     {

@@ -231,13 +231,13 @@ namespace RadRiverRun
                 Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
                 // Holds the full viewport size; halving the difference from the text size centres
                 // the text, e.g. a 1280 by 720 viewport and 200 by 30 text give (540, 345).
-                Vector2 Center = new Vector2(viewport.Width, viewport.Height);
+                Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
 
-                Vector2 textLoading = font.MeasureString(message);
-                Vector2 textTip = font.MeasureString(tip);
+                Vector2 loadingSize = font.MeasureString(message);
+                Vector2 tipSize = font.MeasureString(tip);
 
-                Vector2 originalLoading = (Center - textLoading) * .5f;
-                Vector2 originalTip = (Center - textTip) * .5f;
+                Vector2 originalLoading = (viewportSize - loadingSize) * .5f;
+                Vector2 originalTip = (viewportSize - tipSize) * .5f;
 
                 //lets move the Loading... down 150 pixels
                 Vector2 textPositionLoading = new Vector2(originalLoading.X, originalLoading.Y + 150);

@@ -642,15 +642,15 @@ namespace RadRiverRun
 
             //Draw Stuff
             string lobbyText = Resources.Lobby;
-            Vector2 textSize = new Vector2(533, 80);
+            Vector2 titlePosition = new Vector2(533, 80);
             Vector2 origin = spriteFont.MeasureString(lobbyText) / 2;
             Color textColor = new Color(192, 192, 192, TransitionAlpha);
             float textScale = 1.25f;
 
             //Move text up when paused
-            textSize.Y -= transitionOffset * 100;
+            titlePosition.Y -= transitionOffset * 100;
 
-            spriteBatch.DrawString(spriteFont, lobbyText, textSize, textColor,
+            spriteBatch.DrawString(spriteFont, lobbyText, titlePosition, textColor,
                                     0, origin, textScale, SpriteEffects.None, 0);
 
 
@@ -732,11 +732,11 @@ namespace RadRiverRun
             }
 
             //render the text as the vehicle,level,color is selected
-            Vector2 textSizeGameType = spriteFont.MeasureString(worldSelection);
+            Vector2 worldTextSize = spriteFont.MeasureString(worldSelection);
             // Right-aligns the world name against the title-safe area's right edge.
-            Vector2 textPosGameType = new Vector2(viewportRectangle.Right - textSizeGameType.X,
+            Vector2 worldTextPosition = new Vector2(viewportRectangle.Right - worldTextSize.X,
                                                   viewportRectangle.Bottom);
-            spriteBatch.DrawString(spriteFont, worldSelection, textPosGameType, FadeAlphaDuringTransition(Color.White));
+            spriteBatch.DrawString(spriteFont, worldSelection, worldTextPosition, FadeAlphaDuringTransition(Color.White));
 
             spriteBatch.End();
         }

@@ -266,15 +266,15 @@ namespace RadRiverRun
                 Vector2 textsize = font.MeasureString(text);
                 // The ferret is treated as square, using its width for both sides, and rotates
                 // about its centre. At 3 radians per second it turns once in about 2.1 seconds.
-                Vector2 ferretsize = new Vector2(ferretTexture.Width);
+                Vector2 ferretSize = new Vector2(ferretTexture.Width);
                 Vector2 position = new Vector2((viewport.Center.X - textsize.X * .5f), viewport.Center.Y);
                 spriteBatch.DrawString(font, text, position, color);
-                float rotatemodifier = ((float)gameTime.TotalGameTime.TotalSeconds * 3f);
+                float ferretRotation = ((float)gameTime.TotalGameTime.TotalSeconds * 3f);
                 // This places the ferret's centre half its height above the bottom of the text
                 // line, centred on the text.
-                Vector2 origin = new Vector2(position.X + (textsize.X / 2), position.Y + textsize.Y - (ferretsize.Y / 2));
-                spriteBatch.Draw(ferretTexture, origin,
-                                               null, color, rotatemodifier, ferretsize / 2, 1f,
+                Vector2 ferretPosition = new Vector2(position.X + (textsize.X / 2), position.Y + textsize.Y - (ferretSize.Y / 2));
+                spriteBatch.Draw(ferretTexture, ferretPosition,
+                                               null, color, ferretRotation, ferretSize / 2, 1f,
                                                SpriteEffects.None, 0);
             }
             if (hsLoaded == true)
