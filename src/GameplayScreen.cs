@@ -1326,11 +1326,11 @@ namespace RadRiverRun
             VertexPositionTexture.VertexElements);
 
             // Load the tree map and generate tree positions
-            Texture2D treeMap2 = content.Load<Texture2D>(@"TreeTextures\treeMap");
-            List<Vector3> treeList2 = GenerateTreePositions(treeMap2, terrainVertices);
+            Texture2D treeMap = content.Load<Texture2D>(@"TreeTextures\treeMap");
+            List<Vector3> treeList = GenerateTreePositions(treeMap, terrainVertices);
 
             // Create billboard vertices from the tree list
-            CreateTreeBillboardVerticesFromList(treeList2);
+            CreateTreeBillboardVerticesFromList(treeList);
 
             // Setup perlin noise
             fullScreenVertices = SetUpFullscreenVertices();
@@ -1389,49 +1389,49 @@ namespace RadRiverRun
                 {
                     for (int y = 0; y < terrainLength; y++)
                     {
-                        int c = 0;
-                        float average = 0;
+                        int neighbourCount = 0;
+                        float neighbourSum = 0;
                         if (x - 1 >= 0)
                         {
-                            average += heightData[x - 1, y];
-                            c += 1;
+                            neighbourSum += heightData[x - 1, y];
+                            neighbourCount += 1;
                             if (y - 1 >= 0)
                             {
-                                average += heightData[x - 1, y - 1];
-                                c += 1;
+                                neighbourSum += heightData[x - 1, y - 1];
+                                neighbourCount += 1;
                             }
                             if (y + 1 < terrainLength)
                             {
-                                average += heightData[x - 1, y + 1];
-                                c += 1;
+                                neighbourSum += heightData[x - 1, y + 1];
+                                neighbourCount += 1;
                             }
                         }
                         if (x + 1 < terrainWidth)
                         {
-                            average += heightData[x + 1, y];
-                            c += 1;
+                            neighbourSum += heightData[x + 1, y];
+                            neighbourCount += 1;
                             if (y - 1 >= 0)
                             {
-                                average += heightData[x + 1, y - 1];
-                                c += 1;
+                                neighbourSum += heightData[x + 1, y - 1];
+                                neighbourCount += 1;
                             }
                             if (y + 1 < terrainLength)
                             {
-                                average += heightData[x + 1, y + 1];
-                                c += 1;
+                                neighbourSum += heightData[x + 1, y + 1];
+                                neighbourCount += 1;
                             }
                         }
                         if (y - 1 >= 0)
                         {
-                            average += heightData[x, y - 1];
-                            c += 1;
+                            neighbourSum += heightData[x, y - 1];
+                            neighbourCount += 1;
                         }
                         if (y + 1 < terrainLength)
                         {
-                            average += heightData[x, y + 1];
-                            c += 1;
+                            neighbourSum += heightData[x, y + 1];
+                            neighbourCount += 1;
                         }
-                        smoothedHeightData[x, y] = (heightData[x, y] + (average / c)) * 0.5f;
+                        smoothedHeightData[x, y] = (heightData[x, y] + (neighbourSum / neighbourCount)) * 0.5f;
                     }
                 }
                 for (int x = 0; x < terrainWidth; x++)
@@ -2304,11 +2304,11 @@ namespace RadRiverRun
             Vector3 invertTargetPosition = cameraFinalTarget;
             invertTargetPosition.Y = -cameraFinalTarget.Y + (waterHeight * 2f);
 
-            Vector3 forwardPosition = Vector3.Transform(new
+            Vector3 reflectRightVector = Vector3.Transform(new
             Vector3(1, 0, 0),
                     specialCameraRotation);
            
-            Vector3 reflectUpVector = Vector3.Cross(forwardPosition, invertTargetPosition - invertCameraPosition);
+            Vector3 reflectUpVector = Vector3.Cross(reflectRightVector, invertTargetPosition - invertCameraPosition);
 
             reflectionViewMatrix = Matrix.CreateLookAt(invertCameraPosition,
                 invertTargetPosition, reflectUpVector);
@@ -2604,22 +2604,22 @@ namespace RadRiverRun
 
 
             string playerMessage = player.PlayerName;
-            string playerPositionMessage = playerMessage + ": ";
+            string playerNameWithSeparator = playerMessage + ": ";
 
-            Vector2 playerPositionShadow = new Vector2(titleSafeArea.Left, titleSafeArea.Top);
-            Vector2 playerPositionShadowRight = new Vector2(titleSafeArea.Left + 1, titleSafeArea.Top + 1);
+            Vector2 playerNamePosition = new Vector2(titleSafeArea.Left, titleSafeArea.Top);
+            Vector2 playerNameShadowPosition = new Vector2(titleSafeArea.Left + 1, titleSafeArea.Top + 1);
 
-            Vector2 playerNamePositionLeft = gameFont3.MeasureString(playerPositionMessage);
+            Vector2 playerNameTextSize = gameFont3.MeasureString(playerNameWithSeparator);
 
             string waterCraftScore = player.CurrentScore.ToString();
 
-            string waterCraftScoreMessage = playerPositionMessage + waterCraftScore;
+            string waterCraftScoreMessage = playerNameWithSeparator + waterCraftScore;
             Vector2 waterCraftScoreSize = gameFont3.MeasureString(waterCraftScoreMessage);
 
-            Vector2 playerPositionShadowMessageRight = new Vector2(titleSafeArea.Right, titleSafeArea.Top + 40);
-            Vector2 playerPositionShadowMessageRightOutline = new Vector2(titleSafeArea.Right + 1, titleSafeArea.Top + 41);
-            Vector2 playerPositionShadowMessageRightEdge = new Vector2(titleSafeArea.Right, titleSafeArea.Top);
-            Vector2 playerPositionShadowMessageRightEdgeOutline = new Vector2(titleSafeArea.Right + 1, titleSafeArea.Top + 1);
+            Vector2 instructionMessagePosition = new Vector2(titleSafeArea.Right, titleSafeArea.Top + 40);
+            Vector2 instructionMessageShadowPosition = new Vector2(titleSafeArea.Right + 1, titleSafeArea.Top + 41);
+            Vector2 worldMessagePosition = new Vector2(titleSafeArea.Right, titleSafeArea.Top);
+            Vector2 worldMessageShadowPosition = new Vector2(titleSafeArea.Right + 1, titleSafeArea.Top + 1);
 
             switch (currentGamePlayState) {
                 case GamePlayState.PlayingScore:
@@ -2637,31 +2637,31 @@ namespace RadRiverRun
             }
 
             Vector2 instructionMessageSize = gameFont3.MeasureString(instructionMessage);
-            Vector2 playerMessageSize = gameFont3.MeasureString(worldMessage);
+            Vector2 worldTextSize = gameFont3.MeasureString(worldMessage);
 
             int widthSize = 0;
-            if (instructionMessageSize.X > playerMessageSize.X)
+            if (instructionMessageSize.X > worldTextSize.X)
             {
                 widthSize = (int)instructionMessageSize.X;
             }
             else
             {
-                widthSize = (int)playerMessageSize.X;
+                widthSize = (int)worldTextSize.X;
             }
 
-            string tempTimeDisplay;
+            string timeMessage;
             if (currentSeconds >= 10)
             {
-                tempTimeDisplay = currentMinutes + ":" + currentSeconds;
+                timeMessage = currentMinutes + ":" + currentSeconds;
             }
             else
             {
-                tempTimeDisplay = currentMinutes + ":" + properSeconds;
+                timeMessage = currentMinutes + ":" + properSeconds;
             }
 
-            Vector2 numberMessageSize = gameFont2.MeasureString(tempTimeDisplay) / 2;
-            Vector2 timeRemainingPositionShadow = new Vector2(titleSafeArea.Center.X + numberMessageSize.X, titleSafeArea.Top - 10);
-            Vector2 timeRemainingPositionShadowRight = new Vector2(titleSafeArea.Center.X + (numberMessageSize.X + 1), titleSafeArea.Top - 9);
+            Vector2 timerTextSize = gameFont2.MeasureString(timeMessage) / 2;
+            Vector2 timerTextPosition = new Vector2(titleSafeArea.Center.X + timerTextSize.X, titleSafeArea.Top - 10);
+            Vector2 timerShadowTextPosition = new Vector2(titleSafeArea.Center.X + (timerTextSize.X + 1), titleSafeArea.Top - 9);
 
             switch (currentGamePlayState) {
                 case GamePlayState.PlayingScore:
@@ -2669,35 +2669,35 @@ namespace RadRiverRun
                                      new Color(0f, 0f, 0f, 0.3f));
                     asBatch.Draw(recTexture, new Rectangle(titleSafeArea.Right - (widthSize + 10), titleSafeArea.Top, widthSize + 20, (int)waterCraftScoreSize.Y * 2),
                         new Color(0f, 0f, 0f, 0.3f));
-                    asBatch.DrawString(gameFont3, playerMessage + ": ", playerPositionShadowRight, Color.Black);
-                    asBatch.DrawString(gameFont3, playerMessage + ": ", playerPositionShadow, Color.WhiteSmoke);
-                    asBatch.DrawString(gameFont3, waterCraftScore, new Vector2(playerPositionShadowRight.X + playerNamePositionLeft.X, playerPositionShadowRight.Y), Color.Black);
-                    asBatch.DrawString(gameFont3, waterCraftScore, new Vector2(playerPositionShadow.X + playerNamePositionLeft.X, playerPositionShadow.Y), Color.Yellow);
-                    asBatch.DrawString(gameFont3, worldMessage, playerPositionShadowMessageRightEdgeOutline, Color.Black, Alignment.Right);
-                    asBatch.DrawString(gameFont3, worldMessage, playerPositionShadowMessageRightEdge, Color.Yellow, Alignment.Right);
-                    asBatch.DrawString(gameFont3, instructionMessage, playerPositionShadowMessageRightOutline, Color.Black, Alignment.Right);
-                    asBatch.DrawString(gameFont3, instructionMessage, playerPositionShadowMessageRight, Color.Yellow, Alignment.Right);
-                    asBatch.DrawString(gameFont2, tempTimeDisplay, timeRemainingPositionShadowRight, Color.Black, Alignment.Right);
-                    asBatch.DrawString(gameFont2, tempTimeDisplay, timeRemainingPositionShadow, Color.White, Alignment.Right);
+                    asBatch.DrawString(gameFont3, playerMessage + ": ", playerNameShadowPosition, Color.Black);
+                    asBatch.DrawString(gameFont3, playerMessage + ": ", playerNamePosition, Color.WhiteSmoke);
+                    asBatch.DrawString(gameFont3, waterCraftScore, new Vector2(playerNameShadowPosition.X + playerNameTextSize.X, playerNameShadowPosition.Y), Color.Black);
+                    asBatch.DrawString(gameFont3, waterCraftScore, new Vector2(playerNamePosition.X + playerNameTextSize.X, playerNamePosition.Y), Color.Yellow);
+                    asBatch.DrawString(gameFont3, worldMessage, worldMessageShadowPosition, Color.Black, Alignment.Right);
+                    asBatch.DrawString(gameFont3, worldMessage, worldMessagePosition, Color.Yellow, Alignment.Right);
+                    asBatch.DrawString(gameFont3, instructionMessage, instructionMessageShadowPosition, Color.Black, Alignment.Right);
+                    asBatch.DrawString(gameFont3, instructionMessage, instructionMessagePosition, Color.Yellow, Alignment.Right);
+                    asBatch.DrawString(gameFont2, timeMessage, timerShadowTextPosition, Color.Black, Alignment.Right);
+                    asBatch.DrawString(gameFont2, timeMessage, timerTextPosition, Color.White, Alignment.Right);
                     break;
                 case GamePlayState.PlayingTime:
                     asBatch.Draw(recTexture, new Rectangle(titleSafeArea.Left - 10, titleSafeArea.Top, (int)waterCraftScoreSize.X + 15, (int)waterCraftScoreSize.Y + 5),
                                      new Color(0f, 0f, 0f, 0.3f));
                     asBatch.Draw(recTexture, new Rectangle(titleSafeArea.Right - (widthSize + 10), titleSafeArea.Top, widthSize + 20, (int)waterCraftScoreSize.Y * 2),
                         new Color(0f, 0f, 0f, 0.3f));
-                    asBatch.DrawString(gameFont3, playerMessage + ": ", playerPositionShadowRight, Color.Black);
-                    asBatch.DrawString(gameFont3, playerMessage + ": ", playerPositionShadow, Color.WhiteSmoke);
-                    asBatch.DrawString(gameFont3, waterCraftScore, new Vector2(playerPositionShadowRight.X + playerNamePositionLeft.X, playerPositionShadowRight.Y), Color.Black);
-                    asBatch.DrawString(gameFont3, waterCraftScore, new Vector2(playerPositionShadow.X + playerNamePositionLeft.X, playerPositionShadow.Y), Color.Yellow);
-                    asBatch.DrawString(gameFont3, worldMessage, playerPositionShadowMessageRightEdgeOutline, Color.Black, Alignment.Right);
-                    asBatch.DrawString(gameFont3, worldMessage, playerPositionShadowMessageRightEdge, Color.Yellow, Alignment.Right);
-                    asBatch.DrawString(gameFont3, instructionMessage, playerPositionShadowMessageRightOutline, Color.Black, Alignment.Right);
-                    asBatch.DrawString(gameFont3, instructionMessage, playerPositionShadowMessageRight, Color.Yellow, Alignment.Right);
-                    asBatch.DrawString(gameFont2, tempTimeDisplay, timeRemainingPositionShadowRight, Color.Black, Alignment.Right);
+                    asBatch.DrawString(gameFont3, playerMessage + ": ", playerNameShadowPosition, Color.Black);
+                    asBatch.DrawString(gameFont3, playerMessage + ": ", playerNamePosition, Color.WhiteSmoke);
+                    asBatch.DrawString(gameFont3, waterCraftScore, new Vector2(playerNameShadowPosition.X + playerNameTextSize.X, playerNameShadowPosition.Y), Color.Black);
+                    asBatch.DrawString(gameFont3, waterCraftScore, new Vector2(playerNamePosition.X + playerNameTextSize.X, playerNamePosition.Y), Color.Yellow);
+                    asBatch.DrawString(gameFont3, worldMessage, worldMessageShadowPosition, Color.Black, Alignment.Right);
+                    asBatch.DrawString(gameFont3, worldMessage, worldMessagePosition, Color.Yellow, Alignment.Right);
+                    asBatch.DrawString(gameFont3, instructionMessage, instructionMessageShadowPosition, Color.Black, Alignment.Right);
+                    asBatch.DrawString(gameFont3, instructionMessage, instructionMessagePosition, Color.Yellow, Alignment.Right);
+                    asBatch.DrawString(gameFont2, timeMessage, timerShadowTextPosition, Color.Black, Alignment.Right);
                     if (currentMinutes == 0)
-                        asBatch.DrawString(gameFont2, tempTimeDisplay, timeRemainingPositionShadow, Color.Red, Alignment.Right);
+                        asBatch.DrawString(gameFont2, timeMessage, timerTextPosition, Color.Red, Alignment.Right);
                     else
-                        asBatch.DrawString(gameFont2, tempTimeDisplay, timeRemainingPositionShadow, Color.White, Alignment.Right);
+                        asBatch.DrawString(gameFont2, timeMessage, timerTextPosition, Color.White, Alignment.Right);
                     break;
                 case GamePlayState.PlayingTag:
                     //none yet
@@ -3079,40 +3079,40 @@ namespace RadRiverRun
                 {
                     // Terrain height MUST be between 4 and 14 to display tree
                     float terrainHeight = heightData[x, y];
-                    float waterHeight = 4;
+                    float lowestTreeHeight = 4;
 
-                    if (terrainHeight > waterHeight && terrainHeight < waterHeight + 10)
+                    if (terrainHeight > lowestTreeHeight && terrainHeight < lowestTreeHeight + 10)
                     {
                         // Calc the terrain's slope
                         float normalDot = Vector3.Dot(terrainVertices[x + y *
                         terrainWidth].Normal, new Vector3(0, 1, 0));
-                        float slopeInRadians = (float)Math.Cos(MathHelper.ToRadians(10.0f));
-                        if (normalDot > slopeInRadians)
+                        float minimumNormalDot = (float)Math.Cos(MathHelper.ToRadians(10.0f));
+                        if (normalDot > minimumNormalDot)
                         {
                             // Figure out current position in heightmap
                             float xCoord = (float)x / terrainWidth;
                             float yCoord = (float)y / terrainLength;
                             float gridValue = treeDensity[(int)(xCoord * treeMap.Width), (int)(yCoord * treeMap.Height)];
-                            float treeProbability; // number of trees to place here
+                            float treeCount; // number of trees to place here
 
                             if (gridValue > 350)
                             {
-                                treeProbability = 2; // High tree density
+                                treeCount = 2; // High tree density
                             }
                             else if (gridValue > 250)
                             {
-                                treeProbability = 1; // Medium tree density
+                                treeCount = 1; // Medium tree density
                             }
                             else if (gridValue > 100)
                             {
-                                treeProbability = 1; // Low tree density
+                                treeCount = 1; // Low tree density
                             }
                             else
                             {
-                                treeProbability = 0; // No tree
+                                treeCount = 0; // No tree
                             }
 
-                            for (int currentTree = 0; currentTree < treeProbability; currentTree++)
+                            for (int currentTree = 0; currentTree < treeCount; currentTree++)
                             {
                                 float treeXfuzz = rand.Next(1000) / 1000.0f;
                                 float treeYfuzz = rand.Next(1000) / 1000.0f;

@@ -1753,58 +1753,58 @@ namespace RadRiverRun
             while (Passes > 0)
             {
                 Passes--;
-		        float[,] floatArray = new float[terrainWidth, terrainLength];
+		        float[,] smoothedHeightData = new float[terrainWidth, terrainLength];
 
                 for (int x = 0; x < terrainWidth; x++)
                 {
                     for (int z = 0; z < terrainLength; z++)
                     {
-                        int num = 0;
-                        float tempFloat = 0f;
+                        int neighbourCount = 0;
+                        float neighbourSum = 0f;
                         if ((x - 1) >= 0)
                         {
-                            tempFloat += heightData[x - 1, z];
-                            num++;
+                            neighbourSum += heightData[x - 1, z];
+                            neighbourCount++;
                             if ((z - 1) >= 0)
                             {
-                                tempFloat += heightData[x - 1, z - 1];
-                                num++;
+                                neighbourSum += heightData[x - 1, z - 1];
+                                neighbourCount++;
                             }
                             if ((z + 1) < terrainLength)
                             {
-                                tempFloat += heightData[x - 1, z + 1];
-                                num++;
+                                neighbourSum += heightData[x - 1, z + 1];
+                                neighbourCount++;
                             }
                         }
                         if ((x + 1) < terrainWidth)
                         {
-                            tempFloat += heightData[x + 1, z];
-                            num++;
+                            neighbourSum += heightData[x + 1, z];
+                            neighbourCount++;
                             if ((z - 1) >= 0)
                             {
-                                tempFloat += heightData[x + 1, z - 1];
-                                num++;
+                                neighbourSum += heightData[x + 1, z - 1];
+                                neighbourCount++;
                             }
                             if ((z + 1) < terrainLength)
                             {
-                                tempFloat += heightData[x + 1, z + 1];
-                                num++;
+                                neighbourSum += heightData[x + 1, z + 1];
+                                neighbourCount++;
                             }
                         }
                         if ((z - 1) >= 0)
                         {
-                            tempFloat += heightData[x, z - 1];
-                            num++;
+                            neighbourSum += heightData[x, z - 1];
+                            neighbourCount++;
                         }
                         if ((z + 1) < terrainLength)
                         {
-                            tempFloat += heightData[x, z + 1];
-                            num++;
+                            neighbourSum += heightData[x, z + 1];
+                            neighbourCount++;
                         }
-                        // num counts only the neighbours that passed the bounds checks, so edge
-                        // cells average over fewer neighbours instead of reading outside the
-                        // array.
-                        floatArray[x, z] = (heightData[x, z] + (tempFloat / num)) * 0.5f;
+                        // neighbourCount counts only the neighbours that passed the bounds checks,
+                        // so edge cells average over fewer neighbours instead of reading outside
+                        // the array.
+                        smoothedHeightData[x, z] = (heightData[x, z] + (neighbourSum / neighbourCount)) * 0.5f;
                     }
                 }
 
@@ -1812,7 +1812,7 @@ namespace RadRiverRun
                 {
                     for (int j = 0; j < terrainLength; j++)
                     {
-                        heightData[i, j] = floatArray[i, j];
+                        heightData[i, j] = smoothedHeightData[i, j];
                     }
                 }
             }
@@ -2324,8 +2324,8 @@ namespace RadRiverRun
         /// </summary>
         private void UpdateLocalGamer(LocalNetworkGamer gamer)
         {
-            // Look up the tank object belonging to this gamer.
-            WaterCraft localTank = gamer.Tag as WaterCraft;
+            // Look up the craft object belonging to this gamer.
+            WaterCraft localCraft = gamer.Tag as WaterCraft;
 
             localWaterCraft.Update();
 
@@ -2333,34 +2333,34 @@ namespace RadRiverRun
             // this frame use the new position.
             playerBoundingSphere.Center = localWaterCraft.Position;
 
-                localTank.Position = localWaterCraft.Position;
-                localTank.Direction = localWaterCraft.Direction;
-                localTank.Rotation = localWaterCraft.Rotation;
-                localTank.Accel = localWaterCraft.Accel;
+                localCraft.Position = localWaterCraft.Position;
+                localCraft.Direction = localWaterCraft.Direction;
+                localCraft.Rotation = localWaterCraft.Rotation;
+                localCraft.Accel = localWaterCraft.Accel;
 
-                localTank.Color = localWaterCraft.Color;
-                localTank.VehicleType = localWaterCraft.VehicleType;
+                localCraft.Color = localWaterCraft.Color;
+                localCraft.VehicleType = localWaterCraft.VehicleType;
 
-                localTank.IsTagged = localWaterCraft.IsTagged;
-                localTank.IsInGame = localWaterCraft.IsInGame;
+                localCraft.IsTagged = localWaterCraft.IsTagged;
+                localCraft.IsInGame = localWaterCraft.IsInGame;
 
-                localTank.Update();
+                localCraft.Update();
 
                 // The field order written here is the wire format. ReadIncomingPackets reads the
                 // same values in the same order and types, so adding, removing or reordering any
                 // Write here needs the same change there, or every later field on the remote side
                 // is misread.
                 packetWriter.Write((int)PacketTypes.PlayerData);
-                packetWriter.Write(localTank.Position);
-                packetWriter.Write(localTank.Direction);
-                packetWriter.Write(localTank.Rotation);
-                packetWriter.Write(localTank.Accel);
+                packetWriter.Write(localCraft.Position);
+                packetWriter.Write(localCraft.Direction);
+                packetWriter.Write(localCraft.Rotation);
+                packetWriter.Write(localCraft.Accel);
 
-                packetWriter.Write(localTank.Color);
-                packetWriter.Write(localTank.VehicleType);
+                packetWriter.Write(localCraft.Color);
+                packetWriter.Write(localCraft.VehicleType);
 
-                packetWriter.Write(localTank.IsTagged);
-                packetWriter.Write(localTank.IsInGame);
+                packetWriter.Write(localCraft.IsTagged);
+                packetWriter.Write(localCraft.IsInGame);
 
                 // The sphere radius comes from the vehicle type set in LoadVertices. Sending it
                 // lets the remote side test vehicle contact with this player's real size.
@@ -2404,17 +2404,17 @@ namespace RadRiverRun
                                 // The sender's Tag must already hold a WaterCraft. LoadContent
                                 // assigns one to every gamer in the session, so a gamer who joins
                                 // later has no Tag here.
-                                WaterCraft remoteTank = sender.Tag as WaterCraft;
-                                remoteTank.Position = packetReader.ReadVector3();
-                                remoteTank.Direction = packetReader.ReadVector3();
-                                remoteTank.Rotation = packetReader.ReadQuaternion();
-                                remoteTank.Accel = packetReader.ReadSingle();
+                                WaterCraft remoteCraft = sender.Tag as WaterCraft;
+                                remoteCraft.Position = packetReader.ReadVector3();
+                                remoteCraft.Direction = packetReader.ReadVector3();
+                                remoteCraft.Rotation = packetReader.ReadQuaternion();
+                                remoteCraft.Accel = packetReader.ReadSingle();
 
-                                remoteTank.Color = packetReader.ReadColor();
-                                remoteTank.VehicleType = packetReader.ReadInt32();
+                                remoteCraft.Color = packetReader.ReadColor();
+                                remoteCraft.VehicleType = packetReader.ReadInt32();
 
-                                remoteTank.IsTagged = packetReader.ReadBoolean();
-                                remoteTank.IsInGame = packetReader.ReadBoolean();
+                                remoteCraft.IsTagged = packetReader.ReadBoolean();
+                                remoteCraft.IsInGame = packetReader.ReadBoolean();
 
                                 remoteBoundingSphere.Radius = packetReader.ReadSingle();
                                 remoteBoundingSphere.Center = packetReader.ReadVector3();
@@ -2425,7 +2425,7 @@ namespace RadRiverRun
                                 // The first packet that shows the remote craft in game ends the
                                 // "Waiting for Player" phase, so both timers start together
                                 // instead of after the 20 second fallback in UpdateWaiting.
-                                if (remoteTank.IsInGame && initialTagChecked == false)
+                                if (remoteCraft.IsInGame && initialTagChecked == false)
                                     waitingForPlayer = false;
 
                                 // Only the host settles who starts as IT, and only once. Both
@@ -2435,18 +2435,18 @@ namespace RadRiverRun
                                 // implies on its own collision handling.
                                 if (initialTagChecked == false && gamer.IsHost)
                                 {
-                                    if (localWaterCraft.IsTagged == false && remoteTank.IsTagged == false)
+                                    if (localWaterCraft.IsTagged == false && remoteCraft.IsTagged == false)
                                     {
                                         localWaterCraft.IsTagged = true;
                                         localWaterCraft.JustTagged = true;
                                     }
 
-                                    else if (localWaterCraft.IsTagged == true && remoteTank.IsTagged == false)
+                                    else if (localWaterCraft.IsTagged == true && remoteCraft.IsTagged == false)
                                     {
                                         localWaterCraft.JustTagged = true;
                                     }
 
-                                    else if (localWaterCraft.IsTagged == true && remoteTank.IsTagged == true)
+                                    else if (localWaterCraft.IsTagged == true && remoteCraft.IsTagged == true)
                                     {
                                         localWaterCraft.IsTagged = false;
                                     }
@@ -2459,13 +2459,13 @@ namespace RadRiverRun
                                 // drops the tag to restore that rule.
                                 if (gamer.IsHost)
                                 {
-                                    if (localWaterCraft.IsTagged == false && remoteTank.IsTagged == false)
+                                    if (localWaterCraft.IsTagged == false && remoteCraft.IsTagged == false)
                                     {
                                         localWaterCraft.IsTagged = true;
                                         localWaterCraft.JustTagged = true;
                                     }
 
-                                    else if (localWaterCraft.IsTagged == true && remoteTank.IsTagged == true)
+                                    else if (localWaterCraft.IsTagged == true && remoteCraft.IsTagged == true)
                                     {
                                         localWaterCraft.IsTagged = false;
                                     }
@@ -3160,14 +3160,14 @@ namespace RadRiverRun
             float cX;
             float cZ;
 
-            int angle = 0;
-            for (float looper = 0; looper < 360; looper += 36)
+            int counter = 0;
+            for (float degree = 0; degree < 360; degree += 36)
             {
-                cX = xCoord + radius * (float)Math.Cos(MathHelper.ToRadians(looper));
-                cZ = zCoord + radius * (float)Math.Sin(MathHelper.ToRadians(looper));
-                cPointsArray[angle, 0] = cX;
-                cPointsArray[angle, 1] = cZ;
-                angle++;
+                cX = xCoord + radius * (float)Math.Cos(MathHelper.ToRadians(degree));
+                cZ = zCoord + radius * (float)Math.Sin(MathHelper.ToRadians(degree));
+                cPointsArray[counter, 0] = cX;
+                cPointsArray[counter, 1] = cZ;
+                counter++;
             }
         }
 
@@ -3418,7 +3418,7 @@ namespace RadRiverRun
             Vector3 cameraOriginalTarget = localWaterCraft.Position;
             Vector3 cameraRotatedTarget = Vector3.Transform(cameraOriginalTarget, rotation);
             Vector3 cameraFinalTarget = localWaterCraft.Position;
-            Vector3 cameraOriginalPosition = new Vector3(0, 1, 0);
+            Vector3 cameraOriginalUpVector = new Vector3(0, 1, 0);
 
             cameraFinalTarget = localWaterCraft.Position +
                     Vector3.Transform(Vector3.Forward * 8, Matrix.CreateFromQuaternion(specialCameraRotation));
@@ -3428,7 +3428,7 @@ namespace RadRiverRun
             // The camera sits 10 units behind and 8.5 above the craft, measured in the blended
             // camera rotation, and looks at a point 8 units ahead of the craft.
             cameraPosition = localWaterCraft.Position - Vector3.Transform(Vector3.Forward * howFar - Vector3.Up * howHigh, Matrix.CreateFromQuaternion(specialCameraRotation));
-            viewMatrix = Matrix.CreateLookAt(cameraPosition, cameraFinalTarget, cameraOriginalPosition);
+            viewMatrix = Matrix.CreateLookAt(cameraPosition, cameraFinalTarget, cameraOriginalUpVector);
 
             // create a mirrored view matrix, with mirrored position and target
             Vector3 mirroredCameraPosition = cameraPosition;
@@ -3440,13 +3440,13 @@ namespace RadRiverRun
             Vector3 mirroredCameraTarget = cameraFinalTarget;
             mirroredCameraTarget.Y = -cameraFinalTarget.Y + waterHeight * 2;
 
-            // mirrored up vector
-            Vector3 mirroredUp = Vector3.Transform(new Vector3(1, 0, 0), specialCameraRotation);
-            // An up vector is built from the camera's yaw so the reflection view has no roll, then
-            // crossed with the view direction to get the up passed to CreateLookAt.
-            Vector3 mirroredRight = Vector3.Cross(mirroredUp, mirroredCameraTarget - mirroredCameraPosition);
+            // mirrored right vector
+            Vector3 mirroredRight = Vector3.Transform(new Vector3(1, 0, 0), specialCameraRotation);
+            // A right vector is built from the camera's yaw so the reflection view has no roll,
+            // then crossed with the view direction to get the up passed to CreateLookAt.
+            Vector3 mirroredUp = Vector3.Cross(mirroredRight, mirroredCameraTarget - mirroredCameraPosition);
 
-            reflectionViewMatrix = Matrix.CreateLookAt(mirroredCameraPosition, mirroredCameraTarget, mirroredRight);
+            reflectionViewMatrix = Matrix.CreateLookAt(mirroredCameraPosition, mirroredCameraTarget, mirroredUp);
 
             // update the bounding frustum 
             bf.Matrix = viewMatrix * projectionMatrix;
@@ -3607,7 +3607,7 @@ namespace RadRiverRun
             string myNameWithSeperator = playerOne.PlayerName + ": ";
             Vector2 myNamePosition = new Vector2(titleSafeArea.Left, titleSafeArea.Top);
             Vector2 myNameShadowPostion = new Vector2(titleSafeArea.Left + 1, titleSafeArea.Top + 1);
-            Vector2 myNameDrawableText = gameFont3.MeasureString(myNameWithSeperator);
+            Vector2 myNameTextSize = gameFont3.MeasureString(myNameWithSeperator);
 
             // The opponent's name and score show only after their first PlayerData packet has set
             // a name.
@@ -3657,8 +3657,8 @@ namespace RadRiverRun
                     asBatch.DrawString(gameFont3, myNameWithSeperator, myNameShadowPostion, Color.Black);
                     asBatch.DrawString(gameFont3, myNameWithSeperator, myNamePosition, Color.WhiteSmoke);
 
-                    asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNameShadowPostion.X + myNameDrawableText.X, myNameShadowPostion.Y), Color.Black);
-                    asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNamePosition.X + myNameDrawableText.X, myNamePosition.Y), Color.Yellow);
+                    asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNameShadowPostion.X + myNameTextSize.X, myNameShadowPostion.Y), Color.Black);
+                    asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNamePosition.X + myNameTextSize.X, myNamePosition.Y), Color.Yellow);
 
                     asBatch.DrawString(gameFont2, timeMessage, timerShadowTextPosition, Color.Black, Alignment.Right);
                     asBatch.DrawString(gameFont2, timeMessage, timerTextPosition, Color.White, Alignment.Right);
@@ -3678,8 +3678,8 @@ namespace RadRiverRun
                     asBatch.DrawString(gameFont3, myNameWithSeperator, myNameShadowPostion, Color.Black);
                     asBatch.DrawString(gameFont3, myNameWithSeperator, myNamePosition, Color.WhiteSmoke);
 
-                    asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNameShadowPostion.X + myNameDrawableText.X, myNameShadowPostion.Y), Color.Black);
-                    asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNamePosition.X + myNameDrawableText.X, myNamePosition.Y), Color.Yellow);
+                    asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNameShadowPostion.X + myNameTextSize.X, myNameShadowPostion.Y), Color.Black);
+                    asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNamePosition.X + myNameTextSize.X, myNamePosition.Y), Color.Yellow);
 
                     asBatch.DrawString(gameFont2, timeMessage, timerShadowTextPosition, Color.Black, Alignment.Right);
 
@@ -3703,8 +3703,8 @@ namespace RadRiverRun
                     asBatch.DrawString(gameFont3, myNameWithSeperator, myNameShadowPostion, Color.Black);
                     asBatch.DrawString(gameFont3, myNameWithSeperator, myNamePosition, Color.WhiteSmoke);
 
-                    asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNameShadowPostion.X + myNameDrawableText.X, myNameShadowPostion.Y), Color.Black);
-                    asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNamePosition.X + myNameDrawableText.X, myNamePosition.Y), Color.Yellow);
+                    asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNameShadowPostion.X + myNameTextSize.X, myNameShadowPostion.Y), Color.Black);
+                    asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNamePosition.X + myNameTextSize.X, myNamePosition.Y), Color.Yellow);
 
                     asBatch.DrawString(gameFont2, timeMessage, timerShadowTextPosition, Color.Black, Alignment.Right);
 
@@ -3723,11 +3723,11 @@ namespace RadRiverRun
                     {
                         string itMessage = "You're IT! Get the other Player!";
                         Vector2 itTextSize = tagFont.MeasureString(itMessage);
-                        Vector2 itMessagePosition = new Vector2(titleSafeArea.Center.X - itTextSize.X * 0.5f + 1f, titleSafeArea.Center.Y - itTextSize.Y * 1 + 1);
-                        Vector2 itShadowMessagePosition = new Vector2(titleSafeArea.Center.X - itTextSize.X * 0.5f, titleSafeArea.Center.Y - itTextSize.Y * 1);
+                        Vector2 itShadowMessagePosition = new Vector2(titleSafeArea.Center.X - itTextSize.X * 0.5f + 1f, titleSafeArea.Center.Y - itTextSize.Y * 1 + 1);
+                        Vector2 itMessagePosition = new Vector2(titleSafeArea.Center.X - itTextSize.X * 0.5f, titleSafeArea.Center.Y - itTextSize.Y * 1);
 
-                        asBatch.DrawString(tagFont, itMessage, itMessagePosition, Color.Black, Alignment.Center);
-                        asBatch.DrawString(tagFont, itMessage, itShadowMessagePosition, Color.Red, Alignment.Center);
+                        asBatch.DrawString(tagFont, itMessage, itShadowMessagePosition, Color.Black, Alignment.Center);
+                        asBatch.DrawString(tagFont, itMessage, itMessagePosition, Color.Red, Alignment.Center);
                     }
 
                     if (localWaterCraft.IsTagged == true)
@@ -3746,8 +3746,8 @@ namespace RadRiverRun
             asBatch.DrawString(gameFont3, myNameWithSeperator, myNameShadowPostion, Color.Black);
             asBatch.DrawString(gameFont3, myNameWithSeperator, myNamePosition, Color.WhiteSmoke);
 
-            asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNameShadowPostion.X + myNameDrawableText.X, myNameShadowPostion.Y), Color.Black);
-            asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNamePosition.X + myNameDrawableText.X, myNamePosition.Y), Color.Yellow);
+            asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNameShadowPostion.X + myNameTextSize.X, myNameShadowPostion.Y), Color.Black);
+            asBatch.DrawString(gameFont3, playerScoreDrawing, new Vector2(myNamePosition.X + myNameTextSize.X, myNamePosition.Y), Color.Yellow);
 
             asBatch.DrawString(gameFont2, timeMessage, timerShadowTextPosition, Color.Black, Alignment.Right);
 
@@ -4175,14 +4175,14 @@ namespace RadRiverRun
 
             // Each tree is six vertices forming two triangles, so dividing the vertex count by 3
             // gives the triangle count.
-            int billboardVertexCount = treeVertexBuffer.SizeInBytes / VertexPositionTexture.SizeInBytes;
-            int nBillboards = billboardVertexCount / 3;
+            int totalVertices = treeVertexBuffer.SizeInBytes / VertexPositionTexture.SizeInBytes;
+            int totalPrimitives = totalVertices / 3;
             grDevice.RenderState.AlphaTestEnable = true;
             grDevice.RenderState.AlphaFunction = CompareFunction.GreaterEqual;
             grDevice.RenderState.ReferenceAlpha = 200;
             bbEffect.CurrentTechnique.Passes[0].Begin();
 
-            grDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, nBillboards);
+            grDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, totalPrimitives);
             bbEffect.CurrentTechnique.Passes[0].End();
 
             grDevice.RenderState.DepthBufferWriteEnable = false;
@@ -4197,7 +4197,7 @@ namespace RadRiverRun
             grDevice.RenderState.ReferenceAlpha = 200;
 
             bbEffect.CurrentTechnique.Passes[0].Begin();
-            grDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, nBillboards);
+            grDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, totalPrimitives);
             bbEffect.CurrentTechnique.Passes[0].End();
 
             grDevice.RenderState.AlphaBlendEnable = false;
@@ -4304,8 +4304,8 @@ namespace RadRiverRun
                 grDevice.Vertices[0].SetSource(waterVertexBuffer, 0, VertexPositionTexture.SizeInBytes);
                 grDevice.VertexDeclaration = waterVertexDeclaration;
                 // The water buffer holds 6 vertices, so this draws 2 triangles.
-                int primitiveCount = waterVertexBuffer.SizeInBytes / VertexPositionTexture.SizeInBytes;
-                grDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, primitiveCount / 3);
+                int totalVertices = waterVertexBuffer.SizeInBytes / VertexPositionTexture.SizeInBytes;
+                grDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, totalVertices / 3);
                 pass.End();
             }
 
@@ -4443,25 +4443,25 @@ namespace RadRiverRun
                     if (terrainHeight > 4.0f && terrainHeight < 14.0f)
                     {
                         float normalDotUp = Vector3.Dot(terrainVertices[x + z * terrainWidth].Normal, new Vector3(0, 1, 0));
-                        float angle = (float)Math.Cos(MathHelper.ToRadians(10));
-                        if (normalDotUp > angle)
+                        float minimumNormalDot = (float)Math.Cos(MathHelper.ToRadians(10));
+                        if (normalDotUp > minimumNormalDot)
                         {
                             // The tree map is sampled at the same relative position as the terrain
                             // cell, so its size need not match the height map.
                             float u = (float)x / (float)terrainWidth;
                             float v = (float)z / (float)terrainLength;
                             float treeDensity = treeMapValues[(int)(u * treeMap.Width), (int)(v * treeMap.Height)];
-                            float noTrees;
+                            float treeCount;
                             if (treeDensity > 350)
-                                noTrees = 2;
+                                treeCount = 2;
                             else if (treeDensity > 250)
-                                noTrees = 1;
+                                treeCount = 1;
                             else if (treeDensity > 100)
-                                noTrees = 1f;
+                                treeCount = 1f;
                             else
-                                noTrees = 0;
+                                treeCount = 0;
 
-                            for (int i = 0; i < noTrees; i++)
+                            for (int i = 0; i < treeCount; i++)
                             {
                                 float treeX = (float)rand.Next(1000) / 1000.0f;
                                 float treeZ = (float)rand.Next(1000) / 1000.0f;
