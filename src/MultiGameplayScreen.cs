@@ -30,9 +30,6 @@ namespace RadRiverRun
         static Random random = new Random();
         static float waterHeight = 10.0f;
         Random rand = new Random();
-        /// <summary>
-        /// Also used as the WindAmount for the tree billboards.
-        /// </summary>
         const float deadZone = 0.2f;
         private int targetScore = 5000;
         private float startingTimeInSeconds = 241;
@@ -4095,7 +4092,7 @@ namespace RadRiverRun
                         bbEffect.Parameters["BillboardWidth"].SetValue(2.0f);
                         bbEffect.Parameters["BillboardHeight"].SetValue(2.0f);
                         bbEffect.Parameters["WindDirection"].SetValue(windDirection);
-                        bbEffect.Parameters["WindAmount"].SetValue(deadZone);
+                        bbEffect.Parameters["WindAmount"].SetValue(0.2f);
                         bbEffect.Parameters["WindTime"].SetValue(time);
                         bbEffect.Parameters["WindRandomness"].SetValue(1);
 
@@ -4107,7 +4104,7 @@ namespace RadRiverRun
                         bbEffect.Parameters["BillboardWidth"].SetValue(1.5f);
                         bbEffect.Parameters["BillboardHeight"].SetValue(1.5f);
                         bbEffect.Parameters["WindDirection"].SetValue(windDirection);
-                        bbEffect.Parameters["WindAmount"].SetValue(deadZone);
+                        bbEffect.Parameters["WindAmount"].SetValue(0.2f);
                         bbEffect.Parameters["WindTime"].SetValue(time);
                         bbEffect.Parameters["WindRandomness"].SetValue(1);
 
@@ -4119,7 +4116,7 @@ namespace RadRiverRun
                         bbEffect.Parameters["BillboardWidth"].SetValue(1.5f);
                         bbEffect.Parameters["BillboardHeight"].SetValue(1.5f);
                         bbEffect.Parameters["WindDirection"].SetValue(windDirection);
-                        bbEffect.Parameters["WindAmount"].SetValue(deadZone);
+                        bbEffect.Parameters["WindAmount"].SetValue(0.2f);
                         bbEffect.Parameters["WindTime"].SetValue(time);
                         bbEffect.Parameters["WindRandomness"].SetValue(1);
 
@@ -4131,7 +4128,7 @@ namespace RadRiverRun
                         bbEffect.Parameters["BillboardWidth"].SetValue(1.5f);
                         bbEffect.Parameters["BillboardHeight"].SetValue(1.5f);
                         bbEffect.Parameters["WindDirection"].SetValue(windDirection);
-                        bbEffect.Parameters["WindAmount"].SetValue(deadZone);
+                        bbEffect.Parameters["WindAmount"].SetValue(0.2f);
                         bbEffect.Parameters["WindTime"].SetValue(time);
                         bbEffect.Parameters["WindRandomness"].SetValue(1);
 
@@ -4143,7 +4140,7 @@ namespace RadRiverRun
                         bbEffect.Parameters["BillboardWidth"].SetValue(5.0f);
                         bbEffect.Parameters["BillboardHeight"].SetValue(5.0f);
                         bbEffect.Parameters["WindDirection"].SetValue(windDirection);
-                        bbEffect.Parameters["WindAmount"].SetValue(deadZone);
+                        bbEffect.Parameters["WindAmount"].SetValue(0.2f);
                         bbEffect.Parameters["WindTime"].SetValue(time);
                         bbEffect.Parameters["WindRandomness"].SetValue(1);
 
@@ -4155,7 +4152,7 @@ namespace RadRiverRun
                         bbEffect.Parameters["BillboardWidth"].SetValue(1.5f);
                         bbEffect.Parameters["BillboardHeight"].SetValue(1.5f);
                         bbEffect.Parameters["WindDirection"].SetValue(windDirection);
-                        bbEffect.Parameters["WindAmount"].SetValue(deadZone);
+                        bbEffect.Parameters["WindAmount"].SetValue(0.2f);
                         bbEffect.Parameters["WindTime"].SetValue(time);
                         bbEffect.Parameters["WindRandomness"].SetValue(1);
 
