@@ -778,11 +778,11 @@ namespace RadRiverRun
             localWaterCraft.IsInGame = false;
             // Each machine picks a starting tag at random, with 25 of 49 values untagged. The
             // host's rules in ReadIncomingPackets then make sure exactly one craft ends up IT.
-            int it = RandomBetween(1, 50);
+            int tagRoll = RandomBetween(1, 50);
 
-            if (it <= 25)
+            if (tagRoll <= 25)
                 localWaterCraft.IsTagged = false;
-            else if (it > 25)
+            else if (tagRoll > 25)
                 localWaterCraft.IsTagged = true;
 
             localWaterCraft.Reset();
